@@ -238,7 +238,7 @@ public static class ConverterText
     /// below zero.
     private static ResultRow Reading(string label, string value, Dec amount,
         ResultRow.Weights weight = ResultRow.Weights.Primary) => new(label, value,
-        weight: weight, tones: amount < 0 ? ResultRow.Tones.Negative : ResultRow.Tones.Positive);
+        weight: weight, tone: amount < 0 ? ResultRow.Tones.Negative : ResultRow.Tones.Positive);
 
     /// The converter panel's results: the typed amount's value in the target unit, and
     /// the two one-unit rates — or nothing at all for an empty or unreadable one.
