@@ -39,8 +39,8 @@ internal sealed partial class MainForm : Form
                 grid.Rows.Add(Enumerable.Range(0, width).Select(i => (object)(i < row.Count ? row[i] : "")).ToArray());
 
             // Type anywhere, or press E, to change a cell
-            grid.CellValueChanged += (_, _) => NoteEdited();
-            grid.RowHeightChanged += (_, _) => NoteEdited();
+            grid.CellValueChanged += (_, _) => NoteChanged();
+            grid.RowHeightChanged += (_, _) => NoteChanged();
             grid.KeyDown += (_, e) =>
             {
                 if (e.KeyCode == Keys.E && grid.CurrentCell != null)
@@ -51,14 +51,14 @@ internal sealed partial class MainForm : Form
             };
 
             ToolStrip bar = new() { GripStyle = ToolStripGripStyle.Hidden, Dock = DockStyle.Top, RenderMode = ToolStripRenderMode.System };
-            Button(bar, "+ Row", "Add a row below", () => { grid.Rows.Add(new object[width]); NoteEdited(); });
-            Button(bar, "+ Column", "Add a column to the right", () => { grid.Columns.Add($"c{grid.Columns.Count}", ""); NoteEdited(); });
-            Button(bar, "− Row", "Remove this row", () => { if (grid.CurrentRow != null && grid.Rows.Count > 1) { grid.Rows.Remove(grid.CurrentRow); NoteEdited(); } });
-            Button(bar, "− Column", "Remove this column", () => { if (grid.CurrentCell != null && grid.Columns.Count > 1) { grid.Columns.RemoveAt(grid.CurrentCell.ColumnIndex); NoteEdited(); } });
+            Button(bar, "+ Row", "Add a row below", () => { grid.Rows.Add(new object[width]); NoteChanged(); });
+            Button(bar, "+ Column", "Add a column to the right", () => { grid.Columns.Add($"c{grid.Columns.Count}", ""); NoteChanged(); });
+            Button(bar, "− Row", "Remove this row", () => { if (grid.CurrentRow != null && grid.Rows.Count > 1) { grid.Rows.Remove(grid.CurrentRow); NoteChanged(); } });
+            Button(bar, "− Column", "Remove this column", () => { if (grid.CurrentCell != null && grid.Columns.Count > 1) { grid.Columns.RemoveAt(grid.CurrentCell.ColumnIndex); NoteChanged(); } });
             Button(bar, "Sort A→Z", "Sort the rows under the first by this column (numbers by value)", () => SortGrid(grid, grid.CurrentCell?.ColumnIndex ?? 0, false));
             Button(bar, "Sort Z→A", "Sort the rows under the first by this column, the other way", () => SortGrid(grid, grid.CurrentCell?.ColumnIndex ?? 0, true));
             Button(bar, "Copy table", "Copy as a table for Word, PowerPoint or Excel", () => CopyTable(GridCells(grid), null));
-            Button(bar, "Delete table", "Remove this table from the note", () => { if (_activeEditor == null || MessageBox.Show(this, "Remove this table from the note?", Program.Product.DisplayName, MessageBoxButtons.YesNo) != DialogResult.Yes) return; _activeEditor.Tables.Controls.Remove(panel); panel.Dispose(); NoteEdited(); });
+            Button(bar, "Delete table", "Remove this table from the note", () => { if (_blocks == null || MessageBox.Show(this, "Remove this table from the note?", Program.Product.DisplayName, MessageBoxButtons.YesNo) != DialogResult.Yes) return; _blocks.Controls.Remove(panel); panel.Dispose(); NoteChanged(); });
 
             panel.Controls.Add(grid);
             panel.Controls.Add(bar);
@@ -136,7 +136,7 @@ internal sealed partial class MainForm : Form
             Label results = Results(tool.Title);
             void refresh()
             {
-                string? text = tool.Calculate(boxes.Select(b => b.Text).ToList(), choice?.SelectedIndex ?? 0);
+                string? text = tool.Compute([.. boxes.Select(b => b.Text)], choice?.SelectedIndex ?? 0) is { } found ? ResultRow.Summary(found) : null;
                 results.Text = text ?? Prompt(tool.Title);
             }
             foreach (TextBox b in boxes) b.TextChanged += (_, _) => refresh();

@@ -32,7 +32,7 @@ public static class TimeMath
 
         /// Pay for the span at <see cref="HourlyRate"/>, to two places; absent when no
         /// rate is given.
-        public Dec? Pay => HourlyRate is { } rate ? Num.Round(DecimalHours * rate) : null;
+        public Dec? Pay => HourlyRate is { } rate ? Num.Round(DecimalHours * rate, 2) : null;
 
         /// <summary>
         /// The span in excess of the standard day — <c>null</c> when no standard day is

@@ -82,13 +82,13 @@ internal sealed partial class MainForm
     {
         var t = OfflinePage();
         var kind = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 220 };
-        foreach (var k in UnitKinds.All) kind.Items.Add(UnitKinds.Label(k));
+        foreach (var k in UnitKinds.All) kind.Items.Add(UnitKinds.Title(k));
         kind.Items.Add("Currency · foreign exchange");
         var amount = new TextBox { Width = 200, Text = "1" };
         var refresh = new Button { Text = "Update rates ⟳", AutoSize = true, Visible = false };
         var from = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 220 };
         var to = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 220 };
-        var results = ResultsList(3);
+        var results = ResultList("Converter");
         var reference = new Label
         {
             AutoSize = true,
@@ -246,7 +246,7 @@ internal sealed partial class MainForm
 
     /* ---------------- translate ---------------- */
 
-    private TableLayoutPanel Translate()
+    private TableLayoutPanel TranslatePage()
     {
         var t = OfflinePage();
 
@@ -281,18 +281,21 @@ internal sealed partial class MainForm
             _s.TranslateTo = TargetCode();
             go.Enabled = false;
             note.Text = "Translating…";
-            var result = await TranslationService.TranslateAsync(input.Text, SourceCode(), TargetCode());
+            TranslationResult? result = null;
+            string? error = null;
+            try { result = await global::PriraLor.Core.Translate.TranslateAsync(input.Text, SourceCode(), TargetCode()); }
+            catch (Exception ex) { error = ex.Message; }
             go.Enabled = true;
-            if (result.Text is { } text)
+            if (result?.Text is { } text)
             {
                 output.Text = text;
                 output.RightToLeft = targets[Math.Max(0, to.SelectedIndex)].RightToLeft ? RightToLeft.Yes : RightToLeft.No;
-                detected = result.Detected;
-                var detectedNow = result.Detected;
+                detected = result.Source;
+                var detectedNow = result.Source;
                 note.Text = "Translated by " + result.Provider + (detectedNow != null && SourceCode() == global::PriraLor.Core.Translate.Detect.Code ? " · from " + global::PriraLor.Core.Translate.Name(detectedNow) : "");
                 AddHistory("Translate", input.Text.Trim().Length > 60 ? string.Concat(input.Text.Trim().AsSpan(0, 60), "…") : input.Text.Trim(), text.Length > 80 ? string.Concat(text.AsSpan(0, 80), "…") : text);
             }
-            else note.Text = result.Error ?? "";
+            else note.Text = error ?? "";
         }
 
         from.SelectedIndex = Math.Max(0, sources.FindIndex(l => l.Code == _s.TranslateFrom));
@@ -336,7 +339,7 @@ internal sealed partial class MainForm
         var start = new DateTimePicker { Width = 190, Format = DateTimePickerFormat.Custom };
         var end = new DateTimePicker { Width = 190, Format = DateTimePickerFormat.Custom };
         var include = new CheckBox { Text = "The last day is itself a day (inclusive)", AutoSize = true, Checked = _s.IncludeEnd };
-        var results = ResultsList(3);
+        var results = ResultList("Span");
 
         void UpdateSpan()
         {
@@ -385,18 +388,18 @@ internal sealed partial class MainForm
         var mode = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200 };
         mode.Items.AddRange(new object[] { "calendar days", "working days" });
         mode.SelectedIndex = 0;
-        var results = ResultsList(3);
+        var results = ResultList("Shift a date");
         var amounts = new Dictionary<DateMath.Unit, NumericUpDown>();
 
         void UpdateShift()
         {
-            var terms = amounts.Select(kv => new DateMath.Term(kv.Key, (int)kv.Value.Value)).ToList();
-            Show(results, DateMath.Shift(Day(start), terms, mode.SelectedIndex == 1, Options(false)).Rows);
+            var terms = amounts.Select(kv => new DateMath.Term(kv.Key == DateMath.Unit.Days && mode.SelectedIndex == 1 ? DateMath.Unit.Workdays : kv.Key, (int)kv.Value.Value)).ToList();
+            Show(results, DateMath.Shift(Day(start), terms, false, Options(false)).Rows);
         }
 
         EventHandler changed = (_, _) => UpdateShift();
         var lines = new FlowLayoutPanel { AutoSize = true };
-        foreach (var unit in new[] { DateMath.Unit.Year, DateMath.Unit.Month, DateMath.Unit.Week, DateMath.Unit.Day })
+        foreach (var unit in new[] { DateMath.Unit.Years, DateMath.Unit.Months, DateMath.Unit.Weeks, DateMath.Unit.Days })
         {
             var box = new NumericUpDown { Minimum = 0, Maximum = 10000, Width = 64 };
             amounts[unit] = box;
@@ -428,7 +431,7 @@ internal sealed partial class MainForm
         weekday.Items.AddRange(new object[] { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" });
         weekday.SelectedIndex = 0;
         var month = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 120 };
-        foreach (var m in DateMath.MonthNames) month.Items.Add(m);
+        foreach (var m in CalendarKit.MonthLong.Skip(1)) month.Items.Add(m);
         month.SelectedIndex = DateTime.Today.Month - 1;
         var year = new NumericUpDown { Minimum = 1900, Maximum = 2199, Width = 80, Value = DateTime.Today.Year };
         var answer = new Label
@@ -438,7 +441,7 @@ internal sealed partial class MainForm
             Padding = new Padding(0, 8, 0, 8),
             Font = Theme.Ui(11, FontStyle.Bold),
         };
-        var results = ResultsList(3);
+        var results = ResultList("Day facts");
 
         int WeekdayNumber() => weekday.SelectedIndex % 7 + 2 <= 7 ? weekday.SelectedIndex + 2 : 1;
 
@@ -481,7 +484,7 @@ internal sealed partial class MainForm
         var t = OfflinePage();
         var birth = new DateTimePicker { Width = 190, Format = DateTimePickerFormat.Custom, Value = DateTime.Today.AddYears(-30) };
         var on = new DateTimePicker { Width = 190, Format = DateTimePickerFormat.Custom };
-        var results = ResultsList(2);
+        var results = ResultList("Age");
 
         void UpdateAge()
         {
@@ -507,7 +510,7 @@ internal sealed partial class MainForm
         var brk = new NumericUpDown { Minimum = 0, Maximum = 720, Width = 80, Value = 30 };
         var rate = new TextBox { Width = 100 };
         var day = new TextBox { Width = 100 };
-        var results = ResultsList(3);
+        var results = ResultList("Working time");
 
         void UpdateTime()
         {

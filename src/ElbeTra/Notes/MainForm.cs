@@ -15,7 +15,7 @@ sealed partial class MainForm
         _loading = true;
         var search = _noteSearch.Text.Trim().ToLowerInvariant();
         var shown = _s.Notes.Where(n => n.Trashed is not null == _showTrash)
-            .Where(n => search.Length == 0 || (n.Title + "\n" + n.Body).ToLowerInvariant().Contains(search))
+            .Where(n => search.Length == 0 || (n.Plain.Title + "\n" + n.Plain.Body).ToLowerInvariant().Contains(search))
             .OrderByDescending(n => n.Updated).ToList();
         _noteList.BeginUpdate();
         _noteList.Items.Clear();
@@ -24,8 +24,8 @@ sealed partial class MainForm
         if (select is null || !shown.Contains(select)) select = shown.FirstOrDefault();
         _noteList.SelectedItem = select;
         _loading = false;
-        _notesTab.Font = _showTrash ? Font : Bold;
-        _trashTab.Font = _showTrash ? Bold : Font;
+        _notesTab.Font = _showTrash ? Font : BoldFont;
+        _trashTab.Font = _showTrash ? BoldFont : Font;
         _newNote.Visible = _deleteNote.Visible = !_showTrash;
         _restoreNote.Visible = ((Button)_restoreNote.Tag!).Visible = _emptyTrash.Visible = _showTrash;
         _format.Enabled = !_showTrash;

@@ -66,7 +66,7 @@ public sealed class Duration
                 new("To", CalendarKit.LongDate(End, cal), null, ResultRow.Weights.Primary),
                 new("Weeks and days", $"{Num.Int(TotalWeeks)} week{(TotalWeeks == 1 ? "" : "s")} {RemainderDays} day{(RemainderDays == 1 ? "" : "s")}",
                     null, ResultRow.Weights.Primary),
-                new("Total weeks", Num.String(Num.Round(Num.Divide(TotalDays, 7) ?? Dec.Zero, 4), 4, pad: true),
+                new("Total weeks", Num.String(Num.Round(Num.Divide(TotalDays, 7) ?? Dec.Zero, 4), 4, grouping: true),
                     null, ResultRow.Weights.Primary),
                 new("Total months", Num.Int(TotalMonths), "whole calendar months", ResultRow.Weights.Primary),
                 new("Weekend days", Num.Int(WeekendDays), null, ResultRow.Weights.Primary),

@@ -52,9 +52,9 @@ public sealed partial class RateService(string folder)
 
         (string Url, string Source, Func<string, RateTable?> Parse)[] sources =
         [
-            ("https://open.er-api.com/v6/latest/" + code,
+            (ServiceAddress.Of("https://open.er-api.com/v6/latest/" + code),
                 "open.er-api.com", RateParser.ParseOpenErApi),
-            ($"https://latest.currency-api.pages.dev/v1/currencies/{code.ToLowerInvariant()}.json",
+            (ServiceAddress.Of($"https://latest.currency-api.pages.dev/v1/currencies/{code.ToLowerInvariant()}.json"),
                 "currency-api", body => RateParser.ParseCurrencyApi(body, code)),
         ];
 

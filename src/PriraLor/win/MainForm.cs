@@ -11,7 +11,7 @@ internal sealed partial class MainForm : Form
 {
     static readonly Font Big = new("Segoe UI", 26, FontStyle.Regular);
     static readonly Font Mid = new("Segoe UI", 12);
-    static readonly Font Bold = new("Segoe UI", 9.75f, FontStyle.Bold);
+    static readonly Font BoldFont = new("Segoe UI", 9.75f, FontStyle.Bold);
 
     static readonly PercentTool[] PercentTools =
     [

@@ -113,12 +113,12 @@ sealed partial class MainForm : Form
             }
             last = r;
             output.Text = r.Text;
-            if (r.Source != null) { detected = r.Source; Voice.DetectedLanguage = r.Source; }
+            if (r.Source != null) detected = r.Source;
             note.Text = (r.Source != null && r.Source != sources[from.SelectedIndex].Code
-                ? $"Detected {Translate.NameOf(r.Source)}. " : "") + $"Translated by {r.Provider}";
+                ? $"Detected {Translate.Name(r.Source)}. " : "") + $"Translated by {r.Provider}";
             go.Enabled = true;
             if (speakOut)
-                await ToolVoice.SpeakAsync(r.Text, r.Target ?? targets[to.SelectedIndex].Code);
+                await Speech.Say(this, r.Text, r.Target ?? targets[to.SelectedIndex].Code);
         }
 
         go.Click += (_, _) => _ = runTranslate(false);
@@ -152,13 +152,13 @@ sealed partial class MainForm : Form
         speak.Click += async (_, _) =>
         {
             if (output.Text.Length == 0) await runTranslate(true);
-            else await ToolVoice.SpeakAsync(output.Text, last?.Target ?? targets[to.SelectedIndex].Code);
+            else await Speech.Say(this, output.Text, last?.Target ?? targets[to.SelectedIndex].Code);
         };
         spTo.Click += async (_, _) =>
         {
             if (output.Text.Length == 0) note.Text = "Translate something first; there is not" +
                                            " a translation to listen to yet.";
-            else await ToolVoice.SpeakAsync(output.Text, last?.Target ?? targets[to.SelectedIndex].Code);
+            else await Speech.Say(this, output.Text, last?.Target ?? targets[to.SelectedIndex].Code);
         };
         return pad;
     }
@@ -230,12 +230,12 @@ sealed partial class MainForm : Form
 
         void recalc()
         {
-            var span = new DateSpan(start.Value, end.Value, Weekend, include.Checked);
+            var span = DateMath.Between(Day(start), Day(end), Options(include.Checked));
             results.Text =
-                $"Days: {Commas(span.Days)}{Environment.NewLine}" +
-                $"Calendar breakdown: {DateMath.Between(start.Value.Date, end.Value.Date).DescribeIdeal()}{Environment.NewLine}" +
-                $"That is {(Math.Abs(span.Seconds) / 3600.0):0.##} hours exactly{Environment.NewLine}" +
-                $"Weekend days: {span.WeekendDays}  |  Working days: {span.WorkingDays}";
+                $"Days: {Num.Int(span.TotalDays)}{Environment.NewLine}" +
+                $"Calendar breakdown: {span.CalendarPhrase}{Environment.NewLine}" +
+                $"That is {(Math.Abs(span.ElapsedSeconds) / 3600.0):0.##} hours exactly{Environment.NewLine}" +
+                $"Weekend days: {span.WeekendDays}  |  Working days: {span.Workdays}";
         }
         start.ValueChanged += (_, _) => recalc();
         end.ValueChanged += (_, _) => recalc();
@@ -267,12 +267,13 @@ sealed partial class MainForm : Form
         void recalc()
         {
             var adds = mode.SelectedIndex == 0;
-            var parts = amounts.Where(kv => kv.Value.Value != 0).Select(kv => (kv.Key, (int)(adds ? kv.Value.Value : -kv.Value.Value))).ToList();
-            var date = DateMath.AddUnits(start.Value.Date, parts, Weekend);
+            var parts = amounts.Where(kv => kv.Value.Value != 0).Select(kv => new DateMath.Term(kv.Key, (int)(adds ? kv.Value.Value : -kv.Value.Value))).ToList();
+            var shifted = DateMath.Shift(Day(start), parts, false, Options(false)).Result;
+            var date = _cal.Wall(shifted);
             results.Text =
                 $"Date: {date:yyyy-MM-dd} ({date:dddd})  |  {PriraLor.Core.DayFacts.DaysAgo(start.Value.Date, date)}{Environment.NewLine}" +
-                $"Weekday: {date.DayOfWeek}  |  Week {CalendarKit.WeekOfYear(date)}, day {CalendarKit.DayOfYear(date)}{Environment.NewLine}" +
-                $"Workday it adjusts to: {Weekend.Adjust(new ScheduledTime(date, new TimeOfDay(12))).Date:yyyy-MM-dd}";
+                $"Weekday: {date.DayOfWeek}  |  Week {_cal.IsoWeek(shifted)}, day {date.DayOfYear}{Environment.NewLine}" +
+                $"Workday it adjusts to: {_cal.Wall(DateMath.IsWorkday(shifted, Options(false)) ? shifted : DateMath.AddWorkdays(shifted, 1, Options(false))):yyyy-MM-dd}";
         }
         start.ValueChanged += (_, _) => recalc();
         mode.SelectedIndexChanged += (_, _) => recalc();
@@ -301,26 +302,26 @@ sealed partial class MainForm : Form
         {
             nth, weekday, new Label { Text = "of", AutoSize = true, Margin = new Padding(4, 8, 4, 0) }, month, year,
         });
-        var answer = new Label { AutoSize = true, Font = Bold, Margin = new Padding(0, 8, 0, 0) };
+        var answer = new Label { AutoSize = true, Font = BoldFont, Margin = new Padding(0, 8, 0, 0) };
         var form = Form(("Date", date), ("Weekend", wk), ("Weekday finder", find), ("", answer));
         var results = Results("Day Facts");
 
         void recalc()
         {
-            var day = date.Value.Date;
+            var (day, at, options) = (date.Value.Date, Day(date), Options(false));
             results.Text =
                 $"{day:dddd}, {day:d MMMM yyyy}. {PriraLor.Core.DayFacts.DaysAgo(DateTime.Today, day)}{Environment.NewLine}" +
-                $"Day {CalendarKit.DayOfYear(day)} of {DateTime.DaysInMonth(day.Year, day.Month)} in {CalendarKit.MonthLong[day.Month]}{Environment.NewLine}" +
-                $"Week {CalendarKit.WeekOfYear(day)} of the year{Environment.NewLine}" +
+                $"Day {day.Day} of {DateTime.DaysInMonth(day.Year, day.Month)} in {CalendarKit.MonthLong[day.Month]}{Environment.NewLine}" +
+                $"Week {_cal.IsoWeek(at)} of the year{Environment.NewLine}" +
                 $"Decade {StudioTool.Decade(day.Year)}, century {StudioTool.Century(day.Year)}{Environment.NewLine}" +
-                $"{PriraLor.Core.DayFacts.DayKind(day)}{Environment.NewLine}" +
-                (PriraLor.Core.DayFacts.NearbyEvents(day).Length > 0 ? $"Days away: {PriraLor.Core.DayFacts.NearbyEvents(day)}{Environment.NewLine}" : "") +
-                (PriraLor.Core.DayFacts.NameDay(day) is string nd ? $"{nd}{Environment.NewLine}" : "") +
-                (StudioTool.Season(day.Year, day) is string se ? $"{se}{Environment.NewLine}" : "") +
-                $"Weekend days: {Weekend.LabelFullSafe()}";
+                $"{PriraLor.Core.DayFacts.DayKind(at, options)}{Environment.NewLine}" +
+                (PriraLor.Core.DayFacts.NearbyEvents(at, options).Length > 0 ? $"Days away: {PriraLor.Core.DayFacts.NearbyEvents(at, options)}{Environment.NewLine}" : "") +
+                (PriraLor.Core.DayFacts.NameDay(at, options) is string nd ? $"{nd}{Environment.NewLine}" : "") +
+                (StudioTool.Season(day) is string se ? $"{se}{Environment.NewLine}" : "") +
+                $"Weekend days: {Weekend.Summary}";
 
-            var pick = CalendarKit.NthWeekday(year.Value == 0 ? day.Year : (int)year.Value, month.SelectedIndex + 1, nth.SelectedIndex + 1, weekday.SelectedIndex + 2);
-            answer.Text = pick?.ToString("dddd, d MMMM yyyy") ?? "That does not exist in that month.";
+            var pick = DateMath.NthWeekday(nth.SelectedIndex == 5 ? -1 : nth.SelectedIndex + 1, (weekday.SelectedIndex + 1) % 7 + 1, month.SelectedIndex + 1, year.Value == 0 ? day.Year : (int)year.Value, _cal);
+            answer.Text = pick is { } p ? CalendarKit.LongDate(p, _cal) : "That does not exist in that month.";
         }
         date.ValueChanged += (_, _) => recalc();
         foreach (var ctl in new[] { nth, weekday, month }) ctl.SelectedIndexChanged += (_, _) => recalc();
@@ -339,8 +340,9 @@ sealed partial class MainForm : Form
 
         void recalc()
         {
-            if (PriraLor.Core.DayFacts.Age(birth.Value.Date, when.Value.Date) is string age)
-                results.Text = age + (PriraLor.Core.DayFacts.TurnsNextAt(when.Value.Date)) + ((PriraLor.Core.DayFacts.ToNextBirthday(birth.Value.Date, when.Value.Date)) ?? "");
+            var (born, on, options) = (Day(birth), Day(when), Options(false));
+            if (PriraLor.Core.DayFacts.Age(born, on, options) is string age)
+                results.Text = age + (PriraLor.Core.DayFacts.TurnsNextAt(born, on, options)) + ((PriraLor.Core.DayFacts.ToNextBirthday(born, on, options)) ?? "");
             else
                 results.Text = "Born after that, so there is no age yet.";
         }
@@ -389,7 +391,7 @@ sealed partial class MainForm : Form
             var total = TimeSpan.FromMinutes(minutes);
             double? pay = rate.Value is double h ? total.TotalHours * h : null;
             results.Text = $"Worked: {Describe(total)}" +
-                $"{(pay is double p ? $"{Environment.NewLine}Pay: {Money(p)}" : "")}" +
+                $"{(pay is double p ? $"{Environment.NewLine}Pay: {Num.Money(Num.FromDouble(p) ?? Dec.Zero)}" : "")}" +
                 $"{(day.Value is double d && d > 0 ? $"{Environment.NewLine}Over the {d:0.##}-hour day: {Describe(TimeSpan.FromHours(Math.Max(0, total.TotalHours - d)))}" : "")}";
         }
         from.ValueChanged += (_, _) => recalc();
@@ -412,10 +414,10 @@ sealed partial class MainForm : Form
 
         void recalc()
         {
-            var span = TimeSpan.FromSeconds(Math.Abs(LocalDateTime.Between(from.Value, to.Value).Seconds));
+            var span = TimeSpan.FromSeconds(Math.Abs(DateMath.Span(_cal.Instant(from.Value), _cal.Instant(to.Value), Options(false)).TotalSeconds));
             results.Text =
                 $"Exact: {Describe(span)}{Environment.NewLine}" +
-                $"Seconds: {Commas((long)Math.Round(span.TotalSeconds))}{Environment.NewLine}" +
+                $"Seconds: {Num.Int((long)Math.Round(span.TotalSeconds))}{Environment.NewLine}" +
                 $"Hours: {span.TotalHours:0.####}   |   Minutes: {span.TotalMinutes:0.##}{Environment.NewLine}" +
                 $"Days: {span.TotalDays:0.####}   |   Weeks: {span.TotalDays / 7:0.####}";
         }
@@ -452,11 +454,11 @@ sealed partial class MainForm : Form
         void recalc()
         {
             var (zawa, zb) = (zones[from.SelectedIndex], zones[to.SelectedIndex]);
-            var there = LocalDateTime.Convert(when.Value, zawa, zb);
+            var there = KCalendar.For(zb).Wall(KCalendar.For(zawa).Instant(when.Value));
             results.Text =
                 $"{when.Value:ddd d MMM yyyy HH:mm}, {zawa.DisplayName} is {there:ddd d MMM yyyy HH:mm} in {zb.DisplayName}.{Environment.NewLine}" +
                 $"Now there: {TimeZoneInfo.ConvertTime(DateTime.UtcNow, zb):ddd d MMM yyyy HH:mm}{Environment.NewLine}{Environment.NewLine}" +
-                $"Offsets now: {zawa.DisplayName} {OffsetText(zawa)}, {zb.DisplayName} {OffsetText(zb)}.";
+                $"Offsets now: {zawa.DisplayName} {TimeMath.SignedOffset((int)zawa.GetUtcOffset(DateTime.UtcNow).TotalSeconds)}, {zb.DisplayName} {TimeMath.SignedOffset((int)zb.GetUtcOffset(DateTime.UtcNow).TotalSeconds)}.";
         }
         when.ValueChanged += (_, _) => recalc();
         from.SelectedIndexChanged += (_, _) => recalc();
@@ -474,7 +476,7 @@ sealed partial class MainForm : Form
         page.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         page.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
         page.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-        page.Controls.Add(new Label { Text = "History", AutoSize = true, Font = Bold, Margin = new Padding(0, 4, 0, 6) }, 0, 0);
+        page.Controls.Add(new Label { Text = "History", AutoSize = true, Font = BoldFont, Margin = new Padding(0, 4, 0, 6) }, 0, 0);
 
         _historySearch = new TextBox { Dock = DockStyle.Fill, PlaceholderText = "Search everything you have saved", Margin = new Padding(0, 0, 0, 6) };
         _historySearch.TextChanged += (_, _) => RefreshHistory();

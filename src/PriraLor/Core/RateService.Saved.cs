@@ -1,0 +1,50 @@
+using System.Text.Json;
+
+namespace PriraLor.Core;
+
+public sealed partial class RateService
+{
+    /// <summary>The table for <paramref name="code"/>: the one in memory, else the one saved in the
+    /// service's folder; null when there is neither.</summary>
+    public RateTable? Cached(string code)
+    {
+        if (Normalise(code) is not { } key) return null;
+        if (_memory.TryGetValue(key, out RateTable? table)) return table;
+        string path = SavedPath(key);
+        if (!File.Exists(path)) return null;
+        Saved? saved;
+        try
+        {
+            saved = JsonSerializer.Deserialize<Saved>(File.ReadAllText(path));
+        }
+        catch (JsonException)
+        {
+            return null;
+        }
+        if (saved is null) return null;
+        Dictionary<string, Dec> rates = new(StringComparer.Ordinal);
+        foreach (var (currency, text) in saved.Rates)
+            if (Dec.FromString(text) is { } rate) rates[currency] = rate;
+        table = new RateTable(saved.Base, rates, saved.FetchedAt, saved.UpdatedAt, saved.Source);
+        _memory[key] = table;
+        return table;
+    }
+
+    /// <summary>Keeps <paramref name="table"/> in memory and saves it in the service's folder.</summary>
+    public void Remember(RateTable table)
+    {
+        _memory[table.Base] = table;
+        Directory.CreateDirectory(_folder);
+        Saved saved = new()
+        {
+            Base = table.Base,
+            FetchedAt = table.FetchedAt,
+            UpdatedAt = table.UpdatedAt,
+            Rates = table.Rates.ToDictionary(r => r.Key, r => r.Value.ToString()),
+            Source = table.Source,
+        };
+        File.WriteAllText(SavedPath(table.Base), JsonSerializer.Serialize(saved));
+    }
+
+    private string SavedPath(string code) => Path.Combine(_folder, $"rates-{code}.json");
+}
