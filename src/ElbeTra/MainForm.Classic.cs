@@ -24,7 +24,7 @@ internal sealed partial class MainForm
     {
         var calc = new Calculator();
         var page = new KeyPad { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 3 };
-        page.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 380));
+        page.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 440));
         page.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
         page.RowStyles.Add(new RowStyle(SizeType.AutoSize));
         page.RowStyles.Add(new RowStyle(SizeType.Percent, 100));

@@ -12,24 +12,14 @@ internal sealed partial class MainForm
     /// <summary>The saved lines the history list shows, in its order.</summary>
     private List<SavedHistory> _shown = [];
 
-    /// <summary>The row under the pointer while it is over the shown list (and no menu is open), otherwise the selected row;
-    /// a right-click selects the row it is on, so the menu acts on that one.</summary>
-    private SavedHistory? Picked()
-    {
-        int index = -1;
-        if (_history.Visible && _history.FindForm() is { Visible: true } && _history.ContextMenuStrip is not { Visible: true })
-        {
-            var at = _history.PointToClient(Cursor.Position);
-            if (_history.ClientRectangle.Contains(at)) index = _history.IndexFromPoint(at);
-        }
-        if (index < 0) index = _history.SelectedIndex;
-        return index >= 0 && index < _shown.Count ? _shown[index] : null;
-    }
+    /// <summary>The row picked: the selected one, which a right-click first moves to the row under the pointer
+    /// (so the menu acts on that row, whatever the pointer is over when an item is clicked).</summary>
+    private SavedHistory? Picked() => _history.SelectedIndex is var index and >= 0 && index < _shown.Count ? _shown[index] : null;
 
     /// <summary>Lists the saved history that matches the search (in the expression, result or module): pinned first, newest first.</summary>
     private void RefreshHistory()
     {
-        var was = _history.SelectedIndex >= 0 && _history.SelectedIndex < _shown.Count ? _shown[_history.SelectedIndex] : null;
+        var was = Picked();
         var search = _historySearch.Text.Trim();
         _shown = [.. _s.History
             .Where(h => search.Length == 0 || new[] { h.Expression, h.Result, h.Module }.Any(t => t.Contains(search, StringComparison.CurrentCultureIgnoreCase)))
