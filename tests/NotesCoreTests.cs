@@ -23,6 +23,13 @@ public class NotesCoreTests
     }
 
     [Fact]
+    public void RightToLeftFollowsTheFirstLetterWithADirection()
+    {
+        Assert.True(NoteText.IsRightToLeft("12 مرحبا hello"));
+        Assert.False(NoteText.IsRightToLeft("hello مرحبا"));
+    }
+
+    [Fact]
     public void HtmlClipboardOffsetsCountBytes()
     {
         var html = NoteTables.HtmlClipboard([["<5>", "١٢"], ["a\nb", ""]], "جدول");

@@ -10,14 +10,9 @@ namespace PriraLor.Tests;
 /// <summary>The converter and translate pages, and the rates, against the local stand-in server.</summary>
 public sealed class ServicesTests : IDisposable
 {
-    private readonly SynchronizationContext? _context = SynchronizationContext.Current;
     private readonly Server _server = Serve();
 
-    public void Dispose()
-    {
-        _server.Dispose();
-        SynchronizationContext.SetSynchronizationContext(_context);
-    }
+    public void Dispose() => _server.Dispose();
 
     /// <summary>A server on a free port of 127.0.0.1, with the services setting pointed at it.</summary>
     private static Server Serve(params string[] refused)
@@ -30,12 +25,8 @@ public sealed class ServicesTests : IDisposable
         return Server.Start(port, refused);
     }
 
-    /// <summary>A page of a new window; its awaits come back through the messages <see cref="Until"/> pumps.</summary>
-    private static T Page<T>(string method)
-    {
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-        return Call<T>(NewWindow(), method);
-    }
+    /// <summary>A page of a new window; made on the tests' UI thread, its awaits come back through the messages <see cref="Until"/> pumps.</summary>
+    private static T Page<T>(string method) => Call<T>(NewWindow(), method);
 
     private static void Until(Func<bool> done)
     {
@@ -48,7 +39,7 @@ public sealed class ServicesTests : IDisposable
             .Invoke(Find<Button>(page, b => b.Text == text), [EventArgs.Empty]);
 
     [Fact]
-    public void ConverterConvertsUnitsAndClearsOnAnUnreadableAmount()
+    public void ConverterConvertsUnitsAndClearsOnAnUnreadableAmount() => OnUiThread(() =>
     {
         var page = Page<TableLayoutPanel>("Converter");
         All(page).OfType<ComboBox>().First().SelectedIndex = Array.IndexOf(UnitKinds.All, UnitKind.Temperature);
@@ -58,10 +49,10 @@ public sealed class ServicesTests : IDisposable
         Assert.Equal("212 °F", rows[0].SubItems[1].Text);
         amount.Text = "abc";
         Assert.Empty(rows);
-    }
+    });
 
     [Fact]
-    public void ConverterConvertsCurrencyWithTheServersRates()
+    public void ConverterConvertsCurrencyWithTheServersRates() => OnUiThread(() =>
     {
         var page = Page<TableLayoutPanel>("Converter");
         var combos = All(page).OfType<ComboBox>().ToList();
@@ -73,7 +64,7 @@ public sealed class ServicesTests : IDisposable
         Until(() => rows.Count > 0);
         Assert.Equal("367.25 AED", rows[0].SubItems[1].Text);
         Assert.Contains("from open.er-api.com", All(page).OfType<Label>().Last().Text);
-    }
+    });
 
     [Fact]
     public async Task SavedRatesServeWhenTheServerIsStopped()
@@ -87,7 +78,7 @@ public sealed class ServicesTests : IDisposable
     }
 
     [Fact]
-    public void TranslatePageTranslatesAndNamesTheDetectedLanguage()
+    public void TranslatePageTranslatesAndNamesTheDetectedLanguage() => OnUiThread(() =>
     {
         var page = Page<TableLayoutPanel>("TranslatePage");
         All(page).OfType<ComboBox>().Last().SelectedIndex = Translate.Languages.ToList().FindIndex(l => l.Code == "fr");
@@ -98,20 +89,20 @@ public sealed class ServicesTests : IDisposable
         Until(() => note.Text != "Translating…");
         Assert.Equal("bonjour ami", boxes[1].Text);
         Assert.Equal("Translated by Google Translate · from Arabic", note.Text);
-    }
+    });
 
     [Fact]
-    public void TranslatePageAsksForTextWhenItIsEmpty()
+    public void TranslatePageAsksForTextWhenItIsEmpty() => OnUiThread(() =>
     {
         var page = Page<TableLayoutPanel>("TranslatePage");
         var note = All(page).OfType<Label>().Last();
         Press(page, "Translate");
         Until(() => note.Text != "Translating…");
         Assert.Equal("Type some text first", note.Text);
-    }
+    });
 
     [Fact]
-    public void BuildTranslateFallsBackToMyMemoryWhenGoogleFails()
+    public void BuildTranslateFallsBackToMyMemoryWhenGoogleFails() => OnUiThread(() =>
     {
         using var failing = Serve("/translate_a");
         var page = Page<Control>("BuildTranslate");
@@ -123,5 +114,5 @@ public sealed class ServicesTests : IDisposable
         Until(() => note.Text.Length > 0);
         Assert.Equal("Hola mundo", boxes[1].Text);
         Assert.Equal("Detected English. Translated by MyMemory", note.Text);
-    }
+    });
 }

@@ -15,9 +15,21 @@ internal sealed partial class MainForm
         tabs.TabPages.Add(Sub("Day facts", NthWeekdayPage()));
         tabs.TabPages.Add(Sub("Age", AgePage()));
         tabs.TabPages.Add(Sub("Working time", TimePage()));
-        tabs.TabPages.Add(Sub("Date & time span", DateSpan()));
+        tabs.TabPages.Add(Sub("Date and time span", DateSpan()));
         tabs.TabPages.Add(Sub("Time zones", TimeZones()));
+        ShortDates(tabs);
         return tabs;
+    }
+
+    /// <summary>A custom-format picker with no format shows the short date on Windows; Mono draws it blank, so it gets that format.</summary>
+    private static void ShortDates(Control root)
+    {
+        foreach (Control c in root.Controls)
+        {
+            if (c is DateTimePicker { Format: DateTimePickerFormat.Custom, CustomFormat: null } picker)
+                picker.CustomFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern;
+            ShortDates(c);
+        }
     }
 
     /// <summary>The weeks of the month (or the week, or the months of the year) around a day, with the ISO week first,
@@ -32,7 +44,7 @@ internal sealed partial class MainForm
         scopes.SelectedIndex = (int)scope;
         var grid = new DataGridView
         {
-            ReadOnly = true, AllowUserToAddRows = false, AllowUserToResizeRows = false, RowHeadersVisible = false,
+            Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, AllowUserToResizeRows = false, RowHeadersVisible = false,
             AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill, BackgroundColor = SystemColors.Window,
         };
 
@@ -47,9 +59,13 @@ internal sealed partial class MainForm
                 foreach (var h in new[] { "Month", "Days", "Workdays", "Weekend days", "Holidays", "First day", "Last day" }) grid.Columns.Add(h, h);
                 foreach (var m in CalendarGrid.Year(_cal.Year(anchor), options))
                     grid.Rows.Add(m.Name, m.TotalDays, m.Workdays, m.WeekendDays, m.Holidays, m.FirstWeekday, m.LastWeekday);
-                return;
             }
-            var weeks = scope == CalendarScope.Month ? CalendarGrid.Month(anchor, options, DateTime.UtcNow) : [CalendarGrid.Week(anchor, options, DateTime.UtcNow)];
+            else Weeks(scope == CalendarScope.Month ? CalendarGrid.Month(anchor, options, DateTime.UtcNow) : [CalendarGrid.Week(anchor, options, DateTime.UtcNow)]);
+            grid.ClearSelection();
+        }
+
+        void Weeks(IReadOnlyList<WeekRow> weeks)
+        {
             var tint = CellTint(weeks);
             grid.Columns.Add("Week", "Week");
             foreach (var h in CalendarGrid.WeekdayHeadings()) grid.Columns.Add(h, h);

@@ -7,7 +7,11 @@ namespace ElbeTra;
 internal sealed partial class MainForm
 {
     private readonly TextBox _noteSearch = new() { Dock = DockStyle.Top, PlaceholderText = "Search notes" };
-    private readonly ListBox _noteList = new() { Dock = DockStyle.Fill, DrawMode = DrawMode.OwnerDrawFixed, ItemHeight = 44, IntegralHeight = false };
+    // Never laid out less than two notes high: squeezed to a pixel, Mono's list scrolls the first note out of sight.
+    private readonly ListBox _noteList = new()
+    {
+        Dock = DockStyle.Fill, DrawMode = DrawMode.OwnerDrawFixed, ItemHeight = 44, IntegralHeight = false, MinimumSize = new Size(0, 100),
+    };
     private readonly Button _notesTab = new() { Text = "Notes", AutoSize = true, FlatStyle = FlatStyle.Flat };
     private readonly Button _trashTab = new() { Text = "Trash", AutoSize = true, FlatStyle = FlatStyle.Flat };
     private readonly Button _newNote = new() { Text = "New note", AutoSize = true };

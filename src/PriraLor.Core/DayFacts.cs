@@ -28,7 +28,7 @@ public static class DayFacts
         var away = options.Holidays.Where(h => h.Date(cal) is not null)
             .Select(h => (h.Name, Days: CalendarKit.DayCount(day, h.Date(cal)!.Value, cal))).Where(h => h.Days != 0).ToList();
         var near = away.Where(h => h.Days < 0).OrderBy(h => h.Days).TakeLast(1).Concat(away.Where(h => h.Days > 0).OrderBy(h => h.Days).Take(1));
-        return string.Join(", ", near.Select(h => h.Days > 0 ? $"{h.Name} in {Days(h.Days)}" : $"{h.Name} {Days(-h.Days)} ago"));
+        return string.Join(", ", near.Select(h => h.Days > 0 ? $"{h.Name}: in {Days(h.Days)}" : $"{h.Name}: {Days(-h.Days)} ago"));
     }
 
     /// <summary>The name of the saved holiday on the day, or null.</summary>

@@ -15,7 +15,7 @@ public class ClassicTests
     static string Line(Control page, string name) => Find<Label>(page, l => l.AccessibleName == name).Text;
 
     [Fact]
-    public void ClassicComputesChainsRepeatsPercentAndMemoryAndSavesToHistory()
+    public void ClassicComputesChainsRepeatsPercentAndMemoryAndSavesToHistory() => OnUiThread(() =>
     {
         using var form = NewWindow();
         var page = Call<Control>(form, "BuildClassic");
@@ -45,10 +45,10 @@ public class ClassicTests
         Assert.Equal(roll.Items.Cast<string>(), saved);
         Press(page, "Clear the roll");
         Assert.Empty(roll.Items);
-    }
+    });
 
     [Fact]
-    public void PercentToolsGiveRowsForTheirDefaultsAndThePromptForAnEmptyField()
+    public void PercentToolsGiveRowsForTheirDefaultsAndThePromptForAnEmptyField() => OnUiThread(() =>
     {
         using var form = NewWindow();
         var page = Call<Control>(form, "BuildPercent");
@@ -64,10 +64,10 @@ public class ClassicTests
         Assert.StartsWith("Increased by 15%: 1,380 (+180)", Result().Text);
         Find<TextBox>(page, b => b.Text == "15").Text = "";
         Assert.Equal("Fill in the fields above with numbers to see the Increase / Decrease result.", Result().Text);
-    }
+    });
 
     [Fact]
-    public void HistoryListsSearchesPinsAndClearsAllButThePinned()
+    public void HistoryListsSearchesPinsAndClearsAllButThePinned() => OnUiThread(() =>
     {
         using var form = NewWindow();
         Get<PriraLorSettings>(form, "_s").History.Clear();
@@ -88,5 +88,5 @@ public class ClassicTests
         Assert.Equal(["Percent Lab = Ratio: 2:3", "2 + 3 = 5"], list.Items.Cast<string>());
         Press(page, "Clear (keeps pinned)");
         Assert.Equal(["Percent Lab = Ratio: 2:3"], list.Items.Cast<string>());
-    }
+    });
 }

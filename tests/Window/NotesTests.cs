@@ -7,7 +7,7 @@ namespace PriraLor.Tests;
 public class NotesTests
 {
     [Fact]
-    public void TypedNoteIsTrashedRestoredAndKept()
+    public void TypedNoteIsTrashedRestoredAndKept() => OnUiThread(() =>
     {
         var title = "Shopping " + Guid.NewGuid().ToString("N");
         using (var form = NewWindow())
@@ -29,10 +29,10 @@ public class NotesTests
         var kept = Notes(again).Single(n => n.Plain.Title == title);
         Assert.Null(kept.Trashed);
         Assert.Equal("milk", kept.Plain.Body);
-    }
+    });
 
     [Fact]
-    public void PastedTableSortsByNumbers()
+    public void PastedTableSortsByNumbers() => OnUiThread(() =>
     {
         using var form = NewWindow();
         Press(form, "_newNote");
@@ -41,10 +41,10 @@ public class NotesTests
         var table = Blocks(form).Single(c => c.Tag is DataGridView);
         table.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == "Sort A→Z").PerformClick();
         Assert.Equal(["Price", "9", "10", "100"], ((DataGridView)table.Tag).Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value));
-    }
+    });
 
     [Fact]
-    public void BasicNotesAreImportedOnce()
+    public void BasicNotesAreImportedOnce() => OnUiThread(() =>
     {
         var text = "From Basic " + Guid.NewGuid().ToString("N");
         var basic = Path.Combine(Path.GetDirectoryName(Program.DataFolder)!, "PriraLor Basic", "settings.json");
@@ -64,7 +64,7 @@ public class NotesTests
             }
         }
         finally { File.Delete(basic); }
-    }
+    });
 
     private static List<SavedNote> Notes(MainForm form) => Get<PriraLorSettings>(form, "_s").Notes;
 

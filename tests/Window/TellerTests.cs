@@ -15,7 +15,7 @@ public class TellerTests
     }
 
     [Fact]
-    public void TellerServesItsPageAndAnswersThePage()
+    public void TellerServesItsPageAndAnswersThePage() => OnUiThread(() =>
     {
         using var form = NewWindow();
         form.Show();
@@ -39,5 +39,5 @@ public class TellerTests
         Assert.Empty(web.Scripts);
         web.PostFromPage("""{"cmd":"ready"}""");
         Assert.Equal("""window.tellerReceive && window.tellerReceive({"text":"12-30"})""", Assert.Single(web.Scripts));
-    }
+    });
 }

@@ -1,4 +1,6 @@
+using System.Collections.Concurrent;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Runtime.CompilerServices;
 using ElbeTra;
 
@@ -22,7 +24,36 @@ internal static class WindowTestKit
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, "data"));
     }
 
+    /// <summary>The window as Program makes it. Make it inside <see cref="OnUiThread"/>.</summary>
     public static MainForm NewWindow() => new();
+
+    private static readonly BlockingCollection<Action> UiWork = StartUiThread();
+
+    private static BlockingCollection<Action> StartUiThread()
+    {
+        var work = new BlockingCollection<Action>();
+        var thread = new Thread(() => { foreach (var job in work.GetConsumingEnumerable()) job(); }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return work;
+    }
+
+    /// <summary>Runs a test's body on the one thread every window of the run is made on: Mono's WinForms posts the
+    /// windows' await continuations to the thread that made its first synchronization context, and xunit runs tests
+    /// on several threads.</summary>
+    public static void OnUiThread(Action body)
+    {
+        ExceptionDispatchInfo? failure = null;
+        using var done = new ManualResetEventSlim();
+        UiWork.Add(() =>
+        {
+            try { body(); }
+            catch (Exception e) { failure = ExceptionDispatchInfo.Capture(e is TargetInvocationException { InnerException: { } inner } ? inner : e); }
+            finally { done.Set(); }
+        });
+        done.Wait();
+        failure?.Throw();
+    }
 
     /// <summary>Calls a private member of the window (a page method or helper) and returns what it gives.</summary>
     public static T Call<T>(MainForm form, string method, params object?[] args) =>

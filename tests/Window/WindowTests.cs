@@ -7,7 +7,7 @@ namespace PriraLor.Tests;
 public class WindowTests
 {
     [Fact]
-    public void WindowOpensWithEveryTabAndBringsBackItsSizeAndTab()
+    public void WindowOpensWithEveryTabAndBringsBackItsSizeAndTab() => OnUiThread(() =>
     {
         using (var form = NewWindow())
         {
@@ -29,7 +29,7 @@ public class WindowTests
         using var again = NewWindow();
         Assert.Equal(6, Get<TabControl>(again, "_tabs").SelectedIndex);
         Assert.Equal(new Size(1111, 777), again.Size);
-    }
+    });
 
     [Fact]
     public void AdvancedCatalogRefusesAFeatureWithoutDetailAndARepeatedId()
