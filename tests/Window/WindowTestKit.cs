@@ -24,17 +24,18 @@ internal static class WindowTestKit
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, "data"));
     }
 
-    /// <summary>The window as Program makes it. Make it inside <see cref="OnUiThread"/>.</summary>
-    public static MainForm NewWindow() => new();
+    /// <summary>The window as Program makes it, made on the tests' UI thread.</summary>
+    public static MainForm NewWindow() => OnUiThread(() => new MainForm());
 
+    private static Thread? _uiThread;
     private static readonly BlockingCollection<Action> UiWork = StartUiThread();
 
     private static BlockingCollection<Action> StartUiThread()
     {
         var work = new BlockingCollection<Action>();
-        var thread = new Thread(() => { foreach (var job in work.GetConsumingEnumerable()) job(); }) { IsBackground = true };
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
+        _uiThread = new Thread(() => { foreach (var job in work.GetConsumingEnumerable()) job(); }) { IsBackground = true };
+        _uiThread.SetApartmentState(ApartmentState.STA);
+        _uiThread.Start();
         return work;
     }
 
@@ -43,6 +44,11 @@ internal static class WindowTestKit
     /// on several threads.</summary>
     public static void OnUiThread(Action body)
     {
+        if (Thread.CurrentThread == _uiThread)
+        {
+            body();
+            return;
+        }
         ExceptionDispatchInfo? failure = null;
         using var done = new ManualResetEventSlim();
         UiWork.Add(() =>
@@ -53,6 +59,13 @@ internal static class WindowTestKit
         });
         done.Wait();
         failure?.Throw();
+    }
+
+    public static T OnUiThread<T>(Func<T> body)
+    {
+        T result = default!;
+        OnUiThread(() => { result = body(); });
+        return result;
     }
 
     /// <summary>Calls a private member of the window (a page method or helper) and returns what it gives.</summary>
