@@ -58,11 +58,8 @@ internal sealed partial class MainForm
             SaveNote();
             Save();
         };
-        FormClosing += (_, _) =>
-        {
-            SaveNote();
-            Save();
-        };
+        // Before the frame's own closing handler, which saves the settings.
+        FormClosing += (_, _) => SaveNote();
 
         var list = new Panel { Dock = DockStyle.Fill, Padding = new Padding(0, 0, 6, 0) };
         list.Controls.Add(_noteList);
