@@ -285,7 +285,7 @@ internal sealed partial class MainForm : Form
                         break;
                     }
                 case "copy":
-                    try { Clipboard.SetText(msg?["text"]?.GetValue<string>() ?? " "); }
+                    try { Clipboard.SetText(msg?["text"]?.GetValue<string>() is { Length: > 0 } copied ? copied : " "); }
                     catch (ExternalException) { /* the clipboard was busy */ }
                     break;
                 case "paste":

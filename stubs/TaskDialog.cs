@@ -25,10 +25,10 @@ public static class TaskDialog
         TableLayoutPanel grid = new() { ColumnCount = 2, AutoSize = true, Dock = DockStyle.Fill };
         if (page.Icon != null)
             grid.Controls.Add(new PictureBox { Image = page.Icon.Icon.ToBitmap(), SizeMode = PictureBoxSizeMode.AutoSize, Margin = new Padding(0, 0, 12, 0) }, 0, 0);
-        Label heading = new() { Text = page.Heading, AutoSize = true, MaximumSize = new Size(420, 0), Margin = new Padding(0, 0, 0, 8) };
+        Label heading = new() { Text = page.Heading, UseMnemonic = false, AutoSize = true, MaximumSize = new Size(420, 0), Margin = new Padding(0, 0, 0, 8) };
         heading.Font = new Font(heading.Font.FontFamily, heading.Font.Size * 1.25f, FontStyle.Bold);
         grid.Controls.Add(heading, 1, 0);
-        grid.Controls.Add(new Label { Text = page.Text, AutoSize = true, MaximumSize = new Size(420, 0), Margin = new Padding(0, 0, 0, 12) }, 1, 1);
+        grid.Controls.Add(new Label { Text = page.Text, UseMnemonic = false, AutoSize = true, MaximumSize = new Size(420, 0), Margin = new Padding(0, 0, 0, 12) }, 1, 1);
         FlowLayoutPanel buttons = new() { FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Dock = DockStyle.Fill };
         foreach (TaskDialogButton b in page.Buttons.Reverse())
         {

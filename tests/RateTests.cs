@@ -66,4 +66,21 @@ public class RateTests
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }
     }
+
+    [Fact]
+    public void ASavedTableServesEveryCurrencyItHolds()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "priralor-rates-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            new RateService(folder).Remember(RateParser.ParseOpenErApi(OpenErApi)!);
+            var service = new RateService(folder);
+            Assert.Equal(D("1.25"), service.Cached("GBP")!.Convert(1, "GBP", "USD"));
+            Assert.Null(service.Cached("XYZ"));
+        }
+        finally
+        {
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
+    }
 }

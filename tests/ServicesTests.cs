@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using ElbeTra;
 using LocalServices;
 using PriraLor.Core;
 using static PriraLor.Tests.WindowTestKit;
@@ -64,6 +65,18 @@ public sealed class ServicesTests : IDisposable
         Until(() => rows.Count > 0);
         Assert.Equal("367.25 AED", rows[0].SubItems[1].Text);
         Assert.Contains("from open.er-api.com", All(page).OfType<Label>().Last().Text);
+
+        // Offline, a new window converts from GBP with the saved USD table, and says the update failed.
+        _server.Dispose();
+        var form = NewWindow();
+        (Get<PriraLorSettings>(form, "_s").CurrencyFrom, Get<PriraLorSettings>(form, "_s").CurrencyTo) = ("GBP", "USD");
+        page = Call<TableLayoutPanel>(form, "Converter");
+        All(page).OfType<TextBox>().Single().Text = "50";
+        All(page).OfType<ComboBox>().First().SelectedIndex = UnitKinds.All.Length;
+        var status = All(page).OfType<Label>().Last();
+        Until(() => status.Text.Contains("No connection"));
+        Assert.Equal("63.29 USD", All(page).OfType<ListView>().Single().Items[0].SubItems[1].Text);
+        Assert.Contains("from open.er-api.com, saved just now", status.Text);
     });
 
     [Fact]

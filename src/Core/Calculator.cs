@@ -149,7 +149,7 @@ public sealed class Calculator
         {
             _typed = "";
             _current = Dec.Zero;
-            _startNewEntry = true;
+            _startNewEntry = false;
         }
     }
 
@@ -159,7 +159,7 @@ public sealed class Calculator
         _typed = "";
         _current = Dec.Zero;
         Error = null;
-        _startNewEntry = true;
+        _startNewEntry = false;
     }
 
     /// <summary>C key: clears the figure, the chain and the next-typed state.</summary>
@@ -371,7 +371,7 @@ public sealed class Calculator
         Error = null;
         _current = value;
         _typed = "";
-        _startNewEntry = true;
+        _startNewEntry = false;
     }
 
     // ---------------------------------------------------------------------

@@ -166,7 +166,7 @@ internal sealed partial class MainForm
 
     /// <summary>Where a tool writes its answer as text.</summary>
     private static Label Results(string title) =>
-        new() { AccessibleName = title, Dock = DockStyle.Fill, Font = Mid, Padding = new Padding(0, 6, 0, 0), AutoSize = false };
+        new() { AccessibleName = title, UseMnemonic = false, Dock = DockStyle.Fill, Font = Mid, Padding = new Padding(0, 6, 0, 0), AutoSize = false };
 
     /// <summary>What a tool's answer says while a field it needs is empty or unreadable.</summary>
     private static string Prompt(string title) => $"Fill in the fields above with numbers to see the {title} result.";

@@ -125,7 +125,7 @@ internal sealed partial class MainForm
                 results.Items.Clear();
                 status.Text = fetching
                     ? "Getting today's rates…"
-                    : (table is null ? null : rateError) ?? "No rates yet: connect to the internet once and press Update rates.";
+                    : rateError ?? "No rates yet: connect to the internet once and press Update rates.";
                 return;
             }
 

@@ -45,6 +45,15 @@ public class ClassicTests
         Assert.Equal(roll.Items.Cast<string>(), saved);
         Press(page, "Clear the roll");
         Assert.Empty(roll.Items);
+
+        // A figure brought in by MR, Paste, CE or ⌫ settles the pending operation at the next operator.
+        Press(page, "C", "5", "0", "M+");
+        Clipboard.SetText("50");
+        foreach (var (keys, shown) in new[] { ("C 5 + MR + 1 =", "56"), ("C 5 + Paste + 1 =", "56"), ("C 5 + 9 CE + 1 =", "6"), ("C 5 + 3 ⌫ + 1 =", "6"), ("C 5 + × 3 =", "15") })
+        {
+            Press(page, keys.Split(' '));
+            Assert.Equal((keys, shown), (keys, Line(page, "Display")));
+        }
     });
 
     [Fact]
@@ -64,6 +73,7 @@ public class ClassicTests
         Assert.StartsWith("Increased by 15%: 1,380 (+180)", Result().Text);
         Find<TextBox>(page, b => b.Text == "15").Text = "";
         Assert.Equal("Fill in the fields above with numbers to see the Increase / Decrease result.", Result().Text);
+        Assert.False(Result().UseMnemonic); // "Tip & Split" is shown with its "&"
     });
 
     [Fact]

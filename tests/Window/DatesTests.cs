@@ -66,7 +66,7 @@ public class DatesTests
     {
         var page = Page("DayFacts");
         Pick(page, new DateTime(2024, 3, 8));
-        Assert.Contains($"Week 10 of the year{NL}Decade 2020s, century 21st{NL}A holiday, in Q1 of a leap year{NL}Women's Day{NL}", Text(page, "Day Facts"));
+        Assert.Contains($"Day 8 of 31 in March{NL}Week 10 of the year{NL}Decade 2020s, century 21st{NL}A holiday, in Q1 of a leap year{NL}Women's Day{NL}", Text(page, "Day Facts"));
         var boxes = Of<ComboBox>(page); // weekend, nth, weekday, month
         var answer = Find<Label>(page, l => l.Font.Bold);
         (boxes[1].SelectedIndex, boxes[2].SelectedIndex, boxes[3].SelectedIndex) = (4, 4, 2);

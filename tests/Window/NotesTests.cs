@@ -66,6 +66,25 @@ public class NotesTests
         finally { File.Delete(basic); }
     });
 
+    [Fact]
+    public void AnEmptyNoteMovedPastLeavesTheListWithoutOpeningAnother() => OnUiThread(() =>
+    {
+        using var form = NewWindow();
+        var list = Get<ListBox>(form, "_noteList");
+        object Write(string text)
+        {
+            Press(form, "_newNote");
+            Blocks(form).OfType<RichTextBox>().Single().Text = text;
+            return list.SelectedItem;
+        }
+        var (alpha, beta, empty) = (Write("Alpha note"), Write("Beta note"), Write(""));
+        list.SelectedItem = alpha;
+        list.SelectedItem = beta;
+        Assert.DoesNotContain(empty, List(form));
+        Assert.DoesNotContain(empty, Notes(form));
+        Assert.Same(beta, Get<SavedNote>(form, "_open"));
+    });
+
     private static List<SavedNote> Notes(MainForm form) => Get<PriraLorSettings>(form, "_s").Notes;
 
     private static IEnumerable<Control> Blocks(MainForm form) => Get<FlowLayoutPanel>(form, "_blocks").Controls.Cast<Control>();

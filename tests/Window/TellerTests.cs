@@ -39,5 +39,9 @@ public class TellerTests
         Assert.Empty(web.Scripts);
         web.PostFromPage("""{"cmd":"ready"}""");
         Assert.Equal("""window.tellerReceive && window.tellerReceive({"text":"12-30"})""", Assert.Single(web.Scripts));
+
+        // Nothing to copy puts a space on the clipboard, as a missing text does.
+        web.PostFromPage("""{"cmd":"copy","text":""}""");
+        Assert.Equal(" ", Clipboard.GetText());
     });
 }

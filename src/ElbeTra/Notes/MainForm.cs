@@ -61,8 +61,17 @@ sealed partial class MainForm
 
     // Brand-new notes only exist once you've typed something. Throw away any empty
     // one you moved along from (but never the note you're opening).
-    void RemoveEmptyNotes(SavedNote? keep) =>
-        _s.Notes.RemoveAll(n => n != keep && n != _open && n.Trashed is null && n.IsEmpty);
+    void RemoveEmptyNotes(SavedNote? keep)
+    {
+        var loading = _loading;
+        _loading = true;
+        foreach (var n in _s.Notes.Where(n => n != keep && n != _open && n.Trashed is null && n.IsEmpty).ToList())
+        {
+            _s.Notes.Remove(n);
+            _noteList.Items.Remove(n);
+        }
+        _loading = loading;
+    }
 
     void NewNote()
     {

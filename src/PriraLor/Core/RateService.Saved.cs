@@ -5,10 +5,20 @@ namespace PriraLor.Core;
 public sealed partial class RateService
 {
     /// <summary>The table for <paramref name="code"/>: the one in memory, else the one saved in the
-    /// service's folder; null when there is neither.</summary>
+    /// service's folder. When there is neither, a kept table that has a rate for the code, as a table
+    /// converts any pair it holds; null when there is none.</summary>
     public RateTable? Cached(string code)
     {
         if (Normalise(code) is not { } key) return null;
+        IEnumerable<string> files = Directory.Exists(_folder) ? Directory.EnumerateFiles(_folder, "rates-*.json") : [];
+        return Own(key) ?? _memory.Values.ToList()
+            .Concat(files.Select(file => Own(Path.GetFileNameWithoutExtension(file)["rates-".Length..])))
+            .FirstOrDefault(table => table?.Rate(key) is not null);
+    }
+
+    // The table whose base is the code: the one in memory, else the one saved in the folder.
+    private RateTable? Own(string key)
+    {
         if (_memory.TryGetValue(key, out RateTable? table)) return table;
         string path = SavedPath(key);
         if (!File.Exists(path)) return null;

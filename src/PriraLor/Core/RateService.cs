@@ -29,7 +29,7 @@ public sealed partial class RateService(string folder)
         bool forceRefresh = false, CancellationToken cancel = default)
     {
         RateTable? saved = Cached(@base);
-        if (saved is { IsStale: false } && !forceRefresh)
+        if (saved is { IsStale: false } && saved.Base == Normalise(@base) && !forceRefresh)
             return (saved, null);
         var (fetched, why) = await Fetch(@base, cancel).ConfigureAwait(false);
         return fetched is not null ? (fetched, null) : (saved, why);

@@ -311,7 +311,7 @@ sealed partial class MainForm : Form
             var (day, at, options) = (date.Value.Date, Day(date), Options(false));
             results.Text =
                 $"{day:dddd}, {day:d MMMM yyyy}. {PriraLor.Core.DayFacts.DaysAgo(DateTime.Today, day)}{Environment.NewLine}" +
-                $"Day {CalendarKit.DayOfYear(at, _cal)} of {DateTime.DaysInMonth(day.Year, day.Month)} in {CalendarKit.MonthLong[day.Month]}{Environment.NewLine}" +
+                $"Day {day.Day} of {DateTime.DaysInMonth(day.Year, day.Month)} in {CalendarKit.MonthLong[day.Month]}{Environment.NewLine}" +
                 $"Week {_cal.IsoWeek(at)} of the year{Environment.NewLine}" +
                 $"Decade {StudioTool.Decade(day.Year)}, century {StudioTool.Century(day.Year)}{Environment.NewLine}" +
                 $"{PriraLor.Core.DayFacts.DayKind(at, options)}{Environment.NewLine}" +
