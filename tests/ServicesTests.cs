@@ -69,7 +69,8 @@ public sealed class ServicesTests : IDisposable
         // Offline, a new window converts from GBP with the saved USD table, and says the update failed.
         _server.Dispose();
         var form = NewWindow();
-        (Get<PriraLorSettings>(form, "_s").CurrencyFrom, Get<PriraLorSettings>(form, "_s").CurrencyTo) = ("GBP", "USD");
+        var settings = Get<PriraLorSettings>(form, "_s");
+        (settings.CurrencyFrom, settings.CurrencyTo) = ("GBP", "USD");
         page = Call<TableLayoutPanel>(form, "Converter");
         All(page).OfType<TextBox>().Single().Text = "50";
         All(page).OfType<ComboBox>().First().SelectedIndex = UnitKinds.All.Length;

@@ -63,14 +63,13 @@ sealed partial class MainForm
     // one you moved along from (but never the note you're opening).
     void RemoveEmptyNotes(SavedNote? keep)
     {
-        var loading = _loading;
         _loading = true;
         foreach (var n in _s.Notes.Where(n => n != keep && n != _open && n.Trashed is null && n.IsEmpty).ToList())
         {
             _s.Notes.Remove(n);
             _noteList.Items.Remove(n);
         }
-        _loading = loading;
+        _loading = false;
     }
 
     void NewNote()

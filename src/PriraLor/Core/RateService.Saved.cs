@@ -10,8 +10,9 @@ public sealed partial class RateService
     public RateTable? Cached(string code)
     {
         if (Normalise(code) is not { } key) return null;
+        if (Own(key) is { } own) return own;
         IEnumerable<string> files = Directory.Exists(_folder) ? Directory.EnumerateFiles(_folder, "rates-*.json") : [];
-        return Own(key) ?? _memory.Values.ToList()
+        return _memory.Values.ToList()
             .Concat(files.Select(file => Own(Path.GetFileNameWithoutExtension(file)["rates-".Length..])))
             .FirstOrDefault(table => table?.Rate(key) is not null);
     }
