@@ -7,7 +7,15 @@ namespace System.Windows.Forms;
 /// <summary>Shows a task dialog page and returns the button pressed.</summary>
 public static class TaskDialog
 {
-    public static TaskDialogButton ShowDialog(IWin32Window owner, TaskDialogPage page, TaskDialogStartupLocation startupLocation = TaskDialogStartupLocation.CenterOwner)
+    /// <summary>Owned by <paramref name="owner"/>, which may not be null.</summary>
+    public static TaskDialogButton ShowDialog(IWin32Window owner, TaskDialogPage page, TaskDialogStartupLocation startupLocation = TaskDialogStartupLocation.CenterOwner) =>
+        Show(owner ?? throw new ArgumentNullException(nameof(owner)), page, startupLocation);
+
+    /// <summary>With no owner of its own.</summary>
+    public static TaskDialogButton ShowDialog(TaskDialogPage page, TaskDialogStartupLocation startupLocation = TaskDialogStartupLocation.CenterOwner) =>
+        Show(null, page, startupLocation);
+
+    private static TaskDialogButton Show(IWin32Window? owner, TaskDialogPage page, TaskDialogStartupLocation startupLocation)
     {
         TaskDialogButton? picked = null;
         using Form form = new()

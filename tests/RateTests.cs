@@ -28,6 +28,8 @@ public class RateTests
     [InlineData("""{"result":"error","base_code":"USD","rates":{"EUR":0.9}}""")]
     [InlineData("""{"result":"success","base_code":"USD","rates":{}}""")]
     [InlineData("{")]
+    [InlineData("""{"result":1,"base_code":"USD","rates":{"EUR":0.9}}""")]
+    [InlineData("""{"result":"success","base_code":{},"rates":{"EUR":0.9}}""")]
     public void AnOpenErApiReplyThatIsNotATableGivesNone(string json) => Assert.Null(RateParser.ParseOpenErApi(json));
 
     [Fact]
@@ -41,6 +43,7 @@ public class RateTests
         Assert.Equal(D("1.08"), table.Rate("USD"));
         Assert.Equal(new DateTime(2024, 3, 5, 0, 0, 0, DateTimeKind.Utc), table.UpdatedAt);
         Assert.Null(RateParser.ParseCurrencyApi(json, "usd"));
+        Assert.Null(RateParser.ParseCurrencyApi("""{"date":20240305,"eur":{"usd":1.08}}""", "eur")!.UpdatedAt);
     }
 
     [Fact]

@@ -183,7 +183,11 @@ internal sealed partial class MainForm
 /// <summary>The window's fonts and colours.</summary>
 internal static class Theme
 {
-    public static Font Ui(float size, FontStyle style = FontStyle.Regular) => new("Segoe UI", size, style);
+    private static readonly Dictionary<(float Size, FontStyle Style), Font> Fonts = [];
+
+    /// <summary>Segoe UI at a size and style, made once and shared by every control that shows it.</summary>
+    public static Font Ui(float size, FontStyle style = FontStyle.Regular) =>
+        Fonts.TryGetValue((size, style), out var font) ? font : Fonts[(size, style)] = new("Segoe UI", size, style);
 
     public static Color ToneColor(ResultRow.Tones tone) => tone switch
     {

@@ -6,6 +6,7 @@ public static class ValnovikDialogs
     public static void Note(IWin32Window? owner, string caption, string heading, string text, TaskDialogIcon icon)
     {
         var page = new TaskDialogPage { Caption = caption, Heading = heading, Text = text, Icon = icon, Buttons = { new TaskDialogButton("OK", true, true) } };
-        TaskDialog.ShowDialog(owner, page, TaskDialogStartupLocation.CenterOwner);
+        if (owner is null) TaskDialog.ShowDialog(page);
+        else TaskDialog.ShowDialog(owner, page, TaskDialogStartupLocation.CenterOwner);
     }
 }

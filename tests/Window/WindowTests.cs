@@ -41,4 +41,22 @@ public class WindowTests
         Assert.Contains("listed twice", Assert.Throws<ArgumentException>(() => new AdvancedCatalog(product, "", [Feature("a", "x"), Feature("a", "y")])).Message);
         Assert.Single(new AdvancedCatalog(product, "pitch", [Feature("a", "x"), Feature("b", "y")]).Groups);
     }
+
+    [Fact]
+    public void ABrowserThatCannotStartIsNotedEvenWithNoOwner() => OnUiThread(() =>
+    {
+        string? shown = null;
+        using var closer = new System.Windows.Forms.Timer { Interval = 200 };
+        closer.Tick += (_, _) =>
+        {
+            if (Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Browser") is not { } dialog) return;
+            shown = string.Join("|", All(dialog).OfType<Label>().Select(l => l.Text));
+            dialog.Close();
+        };
+        closer.Start();
+
+        Browser.Open("", null);
+
+        Assert.StartsWith("The browser could not be opened|", shown);
+    });
 }

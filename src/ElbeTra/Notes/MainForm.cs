@@ -419,7 +419,13 @@ sealed partial class MainForm
     void ShowAttachments()
     {
         _attachments.SuspendLayout();
+        var old = _attachments.Controls.Cast<Control>().ToList();
         _attachments.Controls.Clear();
+        foreach (var gone in old)
+        {
+            gone.ContextMenuStrip?.Dispose();
+            gone.Dispose();
+        }
         if (_open is { } n) foreach (var name in n.Attachments.ToList())
         {
             var path = Path.Combine(AttachmentFolder(n), name);

@@ -83,7 +83,7 @@ public sealed partial class RateService(string folder)
                 failures.Add(label + " sent a reply PriraLor could not read.");
             }
             catch (Exception ex) when (ex is HttpRequestException or
-                TaskCanceledException or IOException)
+                TaskCanceledException or IOException && !cancel.IsCancellationRequested)
             {
                 failures.Add(label + " could not be reached.");
             }

@@ -72,13 +72,13 @@ public static class RateParser
             if (root.ValueKind != JsonValueKind.Object) return null;
 
             if (!root.TryGetProperty("result", out var resultTok)
-                || resultTok.GetString() != "success")
+                || resultTok.ValueKind != JsonValueKind.String || resultTok.GetString() != "success")
             {
                 return null;
             }
 
             if (!root.TryGetProperty("base_code", out var baseTok)
-                || string.IsNullOrEmpty(baseTok.GetString()))
+                || baseTok.ValueKind != JsonValueKind.String || string.IsNullOrEmpty(baseTok.GetString()))
             {
                 return null;
             }
@@ -97,7 +97,8 @@ public static class RateParser
 
             DateTime? updated = null;
             if (root.TryGetProperty("time_last_update_unix", out var updatedTok)
-                && updatedTok.TryGetDouble(out var unix) && unix > 0 && double.IsFinite(unix))
+                && updatedTok.TryGetDouble(out var unix) && unix > 0 && double.IsFinite(unix)
+                && unix < (DateTime.MaxValue - DateTime.UnixEpoch).TotalSeconds - 1)
             {
                 updated = DateTime.UnixEpoch.AddSeconds(unix);
             }
@@ -135,7 +136,8 @@ public static class RateParser
             rates.TryAdd(lower, Dec.One);
 
             DateTime? updated = null;
-            if (root.TryGetProperty("date", out var dateTok) && dateTok.GetString() is string day)
+            if (root.TryGetProperty("date", out var dateTok) && dateTok.ValueKind == JsonValueKind.String
+                && dateTok.GetString() is string day)
             {
                 // Publication day: start of that day in UTC.
                 updated = CalendarKit.DateFromDayKey(day, KCalendar.For("UTC"));
