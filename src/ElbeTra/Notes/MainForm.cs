@@ -419,13 +419,12 @@ sealed partial class MainForm
     void ShowAttachments()
     {
         _attachments.SuspendLayout();
-        var old = _attachments.Controls.Cast<Control>().ToList();
-        _attachments.Controls.Clear();
-        foreach (var gone in old)
+        foreach (Control c in _attachments.Controls.Cast<Control>().ToList())
         {
-            gone.ContextMenuStrip?.Dispose();
-            gone.Dispose();
+            c.ContextMenuStrip?.Dispose();
+            c.Dispose();
         }
+        _attachments.Controls.Clear();
         if (_open is { } n) foreach (var name in n.Attachments.ToList())
         {
             var path = Path.Combine(AttachmentFolder(n), name);

@@ -96,6 +96,7 @@ public static class RateParser
             rates.TryAdd(bcode, Dec.One);
 
             DateTime? updated = null;
+            // AddSeconds rounds to the millisecond: a second short of DateTime.MaxValue leaves room for it.
             if (root.TryGetProperty("time_last_update_unix", out var updatedTok)
                 && updatedTok.TryGetDouble(out var unix) && unix > 0 && double.IsFinite(unix)
                 && unix < (DateTime.MaxValue - DateTime.UnixEpoch).TotalSeconds - 1)
