@@ -327,10 +327,10 @@ sealed partial class MainForm
             {
                 var r = new Rectangle(box.GetPositionFromCharIndex(i), new Size(18, 22));
                 if (!r.Contains(at)) continue;
-                var at1 = box.SelectionStart;
+                var caret = box.SelectionStart;
                 box.Select(i, 1);
                 box.SelectedText = text[i] == '☐' ? "☑" : "☐";
-                box.Select(at1, 0);
+                box.Select(caret, 0);
                 break;
             }
     }

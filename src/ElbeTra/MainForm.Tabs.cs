@@ -69,16 +69,16 @@ sealed partial class MainForm : Form
         };
         pad.Controls.Add(output, 0, 3);
 
-        var out2 = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Top };
-        var spTo = new Button { Text = "🔊 Read the translation aloud", AutoSize = true };
+        var outputActions = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Top };
+        var speakTranslation = new Button { Text = "🔊 Read the translation aloud", AutoSize = true };
         var copyOut = new Button { Text = "Copy the translation", AutoSize = true };
         var attr = new Label
         {
             Text = "Translations come from Google Translate (or MyMemory when it doesn't answer), so the text is sent to them.",
             AutoSize = true, ForeColor = ValnovikTheme.SubtleText, Margin = new Padding(8, 8, 0, 0),
         };
-        out2.Controls.AddRange(new Control[] { spTo, copyOut, attr });
-        pad.Controls.Add(out2, 0, 4);
+        outputActions.Controls.AddRange(new Control[] { speakTranslation, copyOut, attr });
+        pad.Controls.Add(outputActions, 0, 4);
 
         TranslationResult? last = null;
         string? detected = null;
@@ -154,7 +154,7 @@ sealed partial class MainForm : Form
             if (output.Text.Length == 0) await runTranslate(true);
             else await Speech.Say(this, output.Text, last?.Target ?? targets[to.SelectedIndex].Code);
         };
-        spTo.Click += async (_, _) =>
+        speakTranslation.Click += async (_, _) =>
         {
             if (output.Text.Length == 0) note.Text = "Translate something first; there is not" +
                                            " a translation to listen to yet.";
@@ -216,10 +216,9 @@ sealed partial class MainForm : Form
         var quick = new FlowLayoutPanel { AutoSize = true };
         foreach (var (label, days) in new[] { ("Today", 0), ("7 days", 7), ("30 days", 30), ("90 days", 90), ("1 year", 365) })
         {
-            var days1 = days;
-            var b1 = new Button { Text = label, AutoSize = true };
-            b1.Click += (_, _) => start.Value = (end.Value = DateTime.Today.AddDays(days1)).AddDays(-days1);
-            quick.Controls.Add(b1);
+            var button = new Button { Text = label, AutoSize = true };
+            button.Click += (_, _) => start.Value = (end.Value = DateTime.Today.AddDays(days)).AddDays(-days);
+            quick.Controls.Add(button);
         }
         var swap = new Button { Text = "⇄ Swap", AutoSize = true };
         swap.Click += (_, _) => (start.Value, end.Value) = (end.Value, start.Value);
@@ -453,12 +452,12 @@ sealed partial class MainForm : Form
 
         void recalc()
         {
-            var (zawa, zb) = (zones[from.SelectedIndex], zones[to.SelectedIndex]);
-            var there = KCalendar.For(zb).Wall(KCalendar.For(zawa).Instant(when.Value));
+            var (zoneA, zoneB) = (zones[from.SelectedIndex], zones[to.SelectedIndex]);
+            var there = KCalendar.For(zoneB).Wall(KCalendar.For(zoneA).Instant(when.Value));
             results.Text =
-                $"{when.Value:ddd d MMM yyyy HH:mm}, {zawa.DisplayName} is {there:ddd d MMM yyyy HH:mm} in {zb.DisplayName}.{Environment.NewLine}" +
-                $"Now there: {TimeZoneInfo.ConvertTime(DateTime.UtcNow, zb):ddd d MMM yyyy HH:mm}{Environment.NewLine}{Environment.NewLine}" +
-                $"Offsets now: {zawa.DisplayName} {TimeMath.SignedOffset((int)zawa.GetUtcOffset(DateTime.UtcNow).TotalSeconds)}, {zb.DisplayName} {TimeMath.SignedOffset((int)zb.GetUtcOffset(DateTime.UtcNow).TotalSeconds)}.";
+                $"{when.Value:ddd d MMM yyyy HH:mm}, {zoneA.DisplayName} is {there:ddd d MMM yyyy HH:mm} in {zoneB.DisplayName}.{Environment.NewLine}" +
+                $"Now there: {TimeZoneInfo.ConvertTime(DateTime.UtcNow, zoneB):ddd d MMM yyyy HH:mm}{Environment.NewLine}{Environment.NewLine}" +
+                $"Offsets now: {zoneA.DisplayName} {TimeMath.SignedOffset((int)zoneA.GetUtcOffset(DateTime.UtcNow).TotalSeconds)}, {zoneB.DisplayName} {TimeMath.SignedOffset((int)zoneB.GetUtcOffset(DateTime.UtcNow).TotalSeconds)}.";
         }
         when.ValueChanged += (_, _) => recalc();
         from.SelectedIndexChanged += (_, _) => recalc();

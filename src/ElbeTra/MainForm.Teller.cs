@@ -119,7 +119,7 @@ internal sealed partial class MainForm : Form
         /// <summary>One percent, or a less common one - its inputs and a result that updates as they are typed.</summary>
         private Control PercentPage(PercentTool tool)
         {
-            TextBox[] boxes = tool.Fields.Select(f => NumberBox(f.Item2, 160)).ToArray();
+            TextBox[] boxes = tool.Fields.Select(f => NumberBox(f.Default, 160)).ToArray();
             List<(string, Control)> rows = new() { ("", new Label { Text = tool.Hint, AutoSize = true, ForeColor = ValnovikTheme.SubtleText, MaximumSize = new Size(560, 0) }) };
             ComboBox? choice = null;
             if (tool.Choices != null)
@@ -130,7 +130,7 @@ internal sealed partial class MainForm : Form
                 rows.Add(("", choice));
             }
             for (int i = 0; i < boxes.Length; i++)
-                rows.Add((tool.Fields[i].Item1, boxes[i]));
+                rows.Add((tool.Fields[i].Label, boxes[i]));
             TableLayoutPanel form = Form(rows.ToArray());
 
             Label results = Results(tool.Title);

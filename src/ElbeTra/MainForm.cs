@@ -198,8 +198,8 @@ internal sealed partial class MainForm
             foreach (var u in UnitKinds.Units(selected)) { from.Items.Add(u.Label); to.Items.Add(u.Label); }
             var pair = ConverterText.Pairs(selected).FirstOrDefault();
             var units = UnitKinds.Units(selected).ToList();
-            from.SelectedIndex = Math.Max(0, units.FindIndex(u => u.Id == pair.Item1));
-            to.SelectedIndex = Math.Max(0, units.FindIndex(u => u.Id == pair.Item2));
+            from.SelectedIndex = Math.Max(0, units.FindIndex(u => u.Id == pair.From));
+            to.SelectedIndex = Math.Max(0, units.FindIndex(u => u.Id == pair.To));
             reference.Text = string.Join("     ", ConverterText.Reference(selected));
             switching = false;
             UpdateResults();

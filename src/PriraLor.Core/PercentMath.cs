@@ -45,8 +45,8 @@ public static class PercentMath
 
     public static ChangeResult Change(Dec value, Dec percent)
     {
-        var factor = value * percent / Dec.Hundred;
-        return new(value, percent, value + factor, value - factor, factor);
+        var delta = value * percent / Dec.Hundred;
+        return new(value, percent, value + delta, value - delta, delta);
     }
 
     public static DiscountResult Discount(Dec original, IReadOnlyList<Dec> percents)

@@ -122,11 +122,11 @@ public static class RateParser
         {
             using var doc = JsonDocument.Parse(json);
             var root = doc.RootElement;
-            string lower = @base.ToUpperInvariant();
-            if (lower.Length == 0) return null;
+            string code = @base.ToUpperInvariant();
+            if (code.Length == 0) return null;
 
             if (root.ValueKind != JsonValueKind.Object
-                || !root.TryGetProperty(lower.ToLowerInvariant(), out var ratesTok)
+                || !root.TryGetProperty(code.ToLowerInvariant(), out var ratesTok)
                 || ratesTok.ValueKind != JsonValueKind.Object)
             {
                 return null;
@@ -134,7 +134,7 @@ public static class RateParser
 
             var rates = Decimals(ratesTok);
             if (rates.Count == 0) return null;
-            rates.TryAdd(lower, Dec.One);
+            rates.TryAdd(code, Dec.One);
 
             DateTime? updated = null;
             if (root.TryGetProperty("date", out var dateTok) && dateTok.ValueKind == JsonValueKind.String
@@ -144,7 +144,7 @@ public static class RateParser
                 updated = CalendarKit.DateFromDayKey(day, KCalendar.For("UTC"));
             }
 
-            return new RateTable(lower, rates, DateTime.UtcNow, updated, CurrencyApiSource);
+            return new RateTable(code, rates, DateTime.UtcNow, updated, CurrencyApiSource);
         }
         catch (JsonException)
         {
