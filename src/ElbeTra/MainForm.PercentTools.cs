@@ -1,8 +1,5 @@
 using System.Drawing;
-using System.Runtime.InteropServices;
 using PriraLor.Core;
-using Valnovik.Common;
-using Microsoft.Web.WebView2.Core;
 
 namespace ElbeTra;
 

@@ -1,5 +1,4 @@
 using PriraLor.Core;
-using Valnovik.Common;
 
 namespace ElbeTra;
 

@@ -1,6 +1,3 @@
-using System.Collections.Concurrent;
-using Microsoft.Win32;
-
 namespace Valnovik.Common;
 
 public enum TextFlow { Neutral, LeftToRight, RightToLeft }
