@@ -53,9 +53,9 @@ public sealed partial class RateService(string folder)
         (string Url, string Source, Func<string, RateTable?> Parse)[] sources =
         [
             (ServiceAddress.Of("https://open.er-api.com/v6/latest/" + code),
-                "open.er-api.com", RateParser.ParseOpenErApi),
+                RateParser.OpenErApiSource, RateParser.ParseOpenErApi),
             (ServiceAddress.Of($"https://latest.currency-api.pages.dev/v1/currencies/{code.ToLowerInvariant()}.json"),
-                "currency-api", body => RateParser.ParseCurrencyApi(body, code)),
+                RateParser.CurrencyApiSource, body => RateParser.ParseCurrencyApi(body, code)),
         ];
 
         List<string> failures = [];
