@@ -341,7 +341,7 @@ sealed partial class MainForm : Form
         {
             var (born, on, options) = (Day(birth), Day(when), Options(false));
             if (PriraLor.Core.DayFacts.Age(born, on, options) is string age)
-                results.Text = age + (PriraLor.Core.DayFacts.TurnsNextAt(born, on, options)) + ((PriraLor.Core.DayFacts.ToNextBirthday(born, on, options)) ?? "");
+                results.Text = age + PriraLor.Core.DayFacts.TurnsNextAt(born, on, options) + (PriraLor.Core.DayFacts.ToNextBirthday(born, on, options) ?? "");
             else
                 results.Text = "Born after that, so there is no age yet.";
         }
@@ -488,7 +488,7 @@ sealed partial class MainForm : Form
         // (so copy / pin / delete act on the row under the pointer, not the last selection).
         var menu = new ContextMenuStrip();
         menu.Items.Add("Copy the result", null, (_, _) => CopyPicked());
-        menu.Items.Add("Copy", null, (_, _) => { if (Picked() is { } x) System.Windows.Forms.Clipboard.SetText(x.Expression + " = " + x.Result); });
+        menu.Items.Add("Copy", null, (_, _) => { if (Picked() is { } x) Clipboard.SetText(x.Expression + " = " + x.Result); });
         menu.Items.Add("Pin / unpin", null, (_, _) => { if (Picked() is { } x) { x.Pinned = !x.Pinned; RefreshHistory(); } });
         menu.Items.Add("Delete", null, (_, _) => { if (Picked() is { } x) { _s.History.Remove(x); RefreshHistory(); } });
         _history.ContextMenuStrip = menu;
@@ -504,7 +504,7 @@ sealed partial class MainForm : Form
         var pin = new Button { Text = "📌 Pin", AutoSize = true };
         pin.Click += (_, _) => { if (Picked() is { } h) { h.Pinned = !h.Pinned; RefreshHistory(); } };
         var copy = new Button { Text = "Copy all", AutoSize = true };
-        copy.Click += (_, _) => { if (_shown.Count > 0) System.Windows.Forms.Clipboard.SetText(string.Join(Environment.NewLine, _shown.Select(h => h.Expression + " = " + h.Result))); };
+        copy.Click += (_, _) => { if (_shown.Count > 0) Clipboard.SetText(string.Join(Environment.NewLine, _shown.Select(h => h.Expression + " = " + h.Result))); };
         var clear = new Button { Text = "Clear (keeps pinned)", AutoSize = true };
         clear.Click += (_, _) => { _s.History.RemoveAll(h => !h.Pinned); RefreshHistory(); };
         actions.Controls.AddRange(new Control[] { pin, copy, clear });
@@ -516,6 +516,6 @@ sealed partial class MainForm : Form
 
     void CopyPicked()
     {
-        if (Picked() is { Result.Length: > 0 } h) System.Windows.Forms.Clipboard.SetText(h.Result);
+        if (Picked() is { Result.Length: > 0 } h) Clipboard.SetText(h.Result);
     }
 }

@@ -250,11 +250,11 @@ internal sealed partial class MainForm
     {
         var t = OfflinePage();
 
-        List<TranslationLanguage> sources = [global::PriraLor.Core.Translate.Detect, .. global::PriraLor.Core.Translate.Languages];
+        List<TranslationLanguage> sources = [Translate.Detect, .. Translate.Languages];
         var from = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 230 };
         foreach (var l in sources) from.Items.Add(l);
 
-        List<TranslationLanguage> targets = [.. global::PriraLor.Core.Translate.Languages];
+        List<TranslationLanguage> targets = [.. Translate.Languages];
         var to = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 230 };
         foreach (var l in targets) to.Items.Add(l);
 
@@ -283,7 +283,7 @@ internal sealed partial class MainForm
             note.Text = "Translating…";
             TranslationResult? result = null;
             string? error = null;
-            try { result = await global::PriraLor.Core.Translate.TranslateAsync(input.Text, SourceCode(), TargetCode()); }
+            try { result = await Translate.TranslateAsync(input.Text, SourceCode(), TargetCode()); }
             catch (Exception ex) { error = ex.Message; }
             go.Enabled = true;
             if (result?.Text is { } text)
@@ -291,8 +291,7 @@ internal sealed partial class MainForm
                 output.Text = text;
                 output.RightToLeft = targets[Math.Max(0, to.SelectedIndex)].RightToLeft ? RightToLeft.Yes : RightToLeft.No;
                 detected = result.Source;
-                var detectedNow = result.Source;
-                note.Text = "Translated by " + result.Provider + (detectedNow != null && SourceCode() == global::PriraLor.Core.Translate.Detect.Code ? " · from " + global::PriraLor.Core.Translate.Name(detectedNow) : "");
+                note.Text = "Translated by " + result.Provider + (detected != null && SourceCode() == Translate.Detect.Code ? " · from " + Translate.Name(detected) : "");
                 AddHistory("Translate", input.Text.Trim().Length > 60 ? string.Concat(input.Text.Trim().AsSpan(0, 60), "…") : input.Text.Trim(), text.Length > 80 ? string.Concat(text.AsSpan(0, 80), "…") : text);
             }
             else note.Text = error ?? "";
@@ -314,7 +313,7 @@ internal sealed partial class MainForm
         });
         swap.Width = 44;
         var copy = Btn("Copy translation", (_, _) => { if (output.TextLength > 0) Clipboard.SetText(output.Text); });
-        var speakIn = Btn("Read original aloud", (_, _) => Speech.Say(this, input.Text, SourceCode() == global::PriraLor.Core.Translate.Detect.Code ? detected : SourceCode()));
+        var speakIn = Btn("Read original aloud", (_, _) => Speech.Say(this, input.Text, SourceCode() == Translate.Detect.Code ? detected : SourceCode()));
         var speakOut = Btn("Read translation aloud", (_, _) => Speech.Say(this, output.Text, TargetCode()));
 
         t.Controls.Add(Row(Bold("From:", from), new Label { Width = 6 }, from, Bold("To: ", to), to, swap), 0, 0);

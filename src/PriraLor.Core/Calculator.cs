@@ -288,16 +288,13 @@ public sealed class Calculator
     {
         if (Error is not null) return;
         Dec v = Value;
-        Dec result;
-        if (SquareRootOf(v) is { } root)
-            result = root;
-        else
+        if (SquareRootOf(v) is not { } root)
         {
             Error = "Not a number";
             _typed = "";
             return;
         }
-        Settle("\u221a(" + Format(v) + ")", result);
+        Settle("\u221a(" + Format(v) + ")", root);
     }
 
     /// The number shown, taken to the power of two.
@@ -314,16 +311,13 @@ public sealed class Calculator
     {
         if (Error is not null) return;
         Dec v = Value;
-        Dec result;
-        if (Num.Divide(Dec.One, v) is { } r)
-            result = r;
-        else
+        if (Num.Divide(Dec.One, v) is not { } r)
         {
             Error = DivideByZero;
             _typed = "";
             return;
         }
-        Settle("1/" + Format(v), result);
+        Settle("1/" + Format(v), r);
     }
 
     // One press that reaches an answer: the roll gets it, and typing starts over.
@@ -343,9 +337,7 @@ public sealed class Calculator
         if (value < Dec.Zero) return null;
         double t = Math.Sqrt(Num.Double(value));
         if (!double.IsFinite(t) || t <= 0) return null;
-        Dec? guessP = Dec.FromString(t.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
-        if (guessP is not { } g || g <= Dec.Zero) return null;
-        Dec guess = g;
+        if (Dec.FromString(t.ToString("R", System.Globalization.CultureInfo.InvariantCulture)) is not { } guess || guess <= Dec.Zero) return null;
         for (int i = 0; i < 60; i++)
         {
             if (Num.Divide(value, guess) is not { } q) return guess;

@@ -20,7 +20,7 @@ public static class CalendarKit
     /// <summary>Whole days between two instants (calendar-day difference).</summary>
     public static int DayCount(DateTime from, DateTime to, KCalendar calendar)
     {
-        return (int)calendar.Difference(KCalendar.Unit.Day, calendar.StartOfDay(from), calendar.StartOfDay(to));
+        return calendar.Difference(KCalendar.Unit.Day, calendar.StartOfDay(from), calendar.StartOfDay(to));
     }
 
     /// <summary>String key (yyyy-MM-dd) for a day in the calendar's wall time, for cache lookups.</summary>

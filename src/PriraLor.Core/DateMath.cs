@@ -540,11 +540,11 @@ public static class DateMath
                     new ResultRow("Days, hours, minutes", DateMath.Dhms(magnitude), null, ResultRow.Weights.Headline, ResultRow.Tones.Neutral),
                     new ResultRow("From", CalendarKit.FullDateTime(Start, cal), null, ResultRow.Weights.Primary, ResultRow.Tones.Neutral),
                     new ResultRow("To", CalendarKit.FullDateTime(End, cal), null, ResultRow.Weights.Primary, ResultRow.Tones.Neutral),
-                    new ResultRow("Total hours", Num.String(Num.Round(Num.Divide(exact, (Dec)3600) ?? Dec.Zero, 4, Dec.Rounding.Plain), 4, true), null, ResultRow.Weights.Primary, ResultRow.Tones.Neutral),
-                    new ResultRow("Total minutes", Num.String(Num.Round(Num.Divide(exact, (Dec)60) ?? Dec.Zero, 2, Dec.Rounding.Plain), 2, true), null, ResultRow.Weights.Primary, ResultRow.Tones.Neutral),
+                    new ResultRow("Total hours", Num.String(Num.Round(Num.Divide(exact, 3600) ?? Dec.Zero, 4, Dec.Rounding.Plain), 4, true), null, ResultRow.Weights.Primary, ResultRow.Tones.Neutral),
+                    new ResultRow("Total minutes", Num.String(Num.Round(Num.Divide(exact, 60) ?? Dec.Zero, 2, Dec.Rounding.Plain), 2, true), null, ResultRow.Weights.Primary, ResultRow.Tones.Neutral),
                     new ResultRow("Total seconds", Num.Int(magnitude), null, ResultRow.Weights.Primary, ResultRow.Tones.Neutral),
-                    new ResultRow("Total days", Num.String(Num.Round(Num.Divide(exact, (Dec)86400) ?? Dec.Zero, 6, Dec.Rounding.Plain), 6, true), null, ResultRow.Weights.Detail, ResultRow.Tones.Neutral),
-                    new ResultRow("Total weeks", Num.String(Num.Round(Num.Divide(exact, (Dec)604800) ?? Dec.Zero, 6, Dec.Rounding.Plain), 6, true), null, ResultRow.Weights.Detail, ResultRow.Tones.Neutral),
+                    new ResultRow("Total days", Num.String(Num.Round(Num.Divide(exact, 86400) ?? Dec.Zero, 6, Dec.Rounding.Plain), 6, true), null, ResultRow.Weights.Detail, ResultRow.Tones.Neutral),
+                    new ResultRow("Total weeks", Num.String(Num.Round(Num.Divide(exact, 604800) ?? Dec.Zero, 6, Dec.Rounding.Plain), 6, true), null, ResultRow.Weights.Detail, ResultRow.Tones.Neutral),
                 };
                 if (Reversed)
                 {

@@ -183,8 +183,7 @@ public static class Num
         // Beyond 15 decimal places, limit the value to 15 significant digits first.
         if (maxPlaces > 15) r = Dec.Round(Dec.RoundSignificant(r, 15), maxPlaces);
         if (r.IsZero) return "0";
-        string intPart, fracPart;
-        r.Split(out intPart, out fracPart);
+        r.Split(out string intPart, out string fracPart);
         var sb = new StringBuilder();
         if (r.Sign < 0) sb.Append('-');
         sb.Append(grouping ? Group(intPart) : intPart);
@@ -199,8 +198,7 @@ public static class Num
     {
         if (value.IsNaN) return "NaN";
         Dec r = Dec.Round(value, places);
-        string intPart, fracPart;
-        r.Split(out intPart, out fracPart);
+        r.Split(out string intPart, out string fracPart);
         var sb = new StringBuilder();
         if (r.Sign < 0) sb.Append('-');
         sb.Append(grouping ? Group(intPart.Length == 0 ? "0" : intPart) : (intPart.Length == 0 ? "0" : intPart));

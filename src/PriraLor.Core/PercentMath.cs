@@ -98,7 +98,7 @@ public static class PercentMath
         var tip = bill * rate / Dec.Hundred;
         var total = bill + tip;
 
-        var perPerson = Num.Divide(total, (Dec)n) ?? Dec.Zero;
+        var perPerson = Num.Divide(total, n) ?? Dec.Zero;
         switch (rounding)
         {
             case SplitRounding.Exact:
@@ -107,15 +107,15 @@ public static class PercentMath
                 break;
             case SplitRounding.RoundPersonUp:
                 perPerson = Num.Round(perPerson, 0, Dec.Rounding.Up);
-                total = perPerson * (Dec)n;                           // the group overpays by whatever the round-ups cost
+                total = perPerson * n;                                // the group overpays by whatever the round-ups cost
                 break;
             default:
                 total = Num.Round(total, 0, Dec.Rounding.Up);         // the group pays a whole number...
-                perPerson = Num.Round(Num.Divide(total, (Dec)n) ?? Dec.Zero, 2);  // ...and an exact per-person is whatever that is
+                perPerson = Num.Round(Num.Divide(total, n) ?? Dec.Zero, 2);  // ...and an exact per-person is whatever that is
                 break;
         }
         var paidTip = total - bill;
-        var perPersonTip = Num.Round(Num.Divide(paidTip, (Dec)n) ?? Dec.Zero, 2);
+        var perPersonTip = Num.Round(Num.Divide(paidTip, n) ?? Dec.Zero, 2);
         return new(bill, rate, paidTip, total, n, perPerson, perPersonTip, paidTip - tip);
     }
 
@@ -222,7 +222,7 @@ public static class PercentMath
         public Dec? ChangeBToA => Num.Divide((A - B) * Dec.Hundred, Num.Abs(B));
         /// <summary>{|A - B| / |mean(A,B)|} * 100 - the no-favourite symmetric difference.</summary>
         public Dec? SymmetricDifference =>
-            Num.Divide(A + B, (Dec)2) is { } mean && !mean.IsZero
+            Num.Divide(A + B, 2) is { } mean && !mean.IsZero
                 ? Num.Divide(Num.Abs(A - B) * Dec.Hundred, Num.Abs(mean))
                 : null;
         /// <summary>B - A, the raw gap (percentage points when both inputs are percentages).</summary>
@@ -232,7 +232,7 @@ public static class PercentMath
         /// <summary>B / A as a factor; null when A is zero.</summary>
         public Dec? Multiplier => Num.Divide(B, A);
         /// <summary>The arithmetic mean of A and B.</summary>
-        public Dec? Mean => Num.Divide(A + B, (Dec)2);
+        public Dec? Mean => Num.Divide(A + B, 2);
 
         public IReadOnlyList<ResultRow> Rows
         {

@@ -25,10 +25,10 @@ public static class TimeMath
         int? StandardDaySeconds) // What a day is worked at, which the overtime is measured against.
     {
         /// The span worked, as a decimal number of hours rather than hours and minutes.
-        public Dec DecimalHours => Num.Round(Num.Divide((Dec)NetSeconds, (Dec)3600) ?? Dec.Zero, 4);
+        public Dec DecimalHours => Num.Round(Num.Divide(NetSeconds, 3600) ?? Dec.Zero, 4);
 
         /// The span worked as a whole count of minutes.
-        public Dec TotalMinutes => Num.Round(Num.Divide((Dec)NetSeconds, (Dec)60) ?? Dec.Zero, 4);
+        public Dec TotalMinutes => Num.Round(Num.Divide(NetSeconds, 60) ?? Dec.Zero, 4);
 
         /// Pay for the span at <see cref="HourlyRate"/>, to two places; absent when no
         /// rate is given.
@@ -76,7 +76,7 @@ public static class TimeMath
                 if (OvertimeSeconds is { } overtime && StandardDaySeconds is { } standard)
                     rows.Add(new ResultRow(
                         overtime >= 0 ? "Overtime" : "Short of the day",
-                        DateMath.Hms(System.Math.Abs(overtime)),
+                        DateMath.Hms(Math.Abs(overtime)),
                         summary: $"against a {DateMath.Hms(standard)} standard day",
                         weight: ResultRow.Weights.Headline,
                         tone: overtime >= 0 ? ResultRow.Tones.Positive : ResultRow.Tones.Negative));
@@ -117,9 +117,9 @@ public static class TimeMath
             crosses = true;
         }
 
-        var brkSec = System.Math.Max(0, breakMinutes) * 60;
+        var brkSec = Math.Max(0, breakMinutes) * 60;
         return new ClockDuration(start, end, crosses, brkSec, gross, gross - brkSec, hourlyRate,
-            standardDayHours is { } std ? (int)System.Math.Round(Num.Double(std) * 3600, MidpointRounding.AwayFromZero) : null);
+            standardDayHours is { } std ? (int)Math.Round(Num.Double(std) * 3600, MidpointRounding.AwayFromZero) : null);
     }
 
     /// <summary>
@@ -180,7 +180,7 @@ public static class TimeMath
     /// </summary>
     public static string SignedOffset(int seconds)
     {
-        var s = System.Math.Abs(seconds);
+        var s = Math.Abs(seconds);
         return $"{(seconds < 0 ? "−" : "+")}{s / 3600:00}:{s % 3600 / 60:00}";
     }
 }

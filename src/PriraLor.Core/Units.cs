@@ -228,9 +228,7 @@ public static class ConverterText
         var magnitude = Num.Abs(value);
         if (magnitude <= 0) return "0";
         var decimals = 6;
-        var through = magnitude;
-        var floor = (Dec)10;
-        while (through < 1 && decimals < 24) { decimals++; through *= floor; }
+        while (magnitude < 1 && decimals < 24) { decimals++; magnitude *= 10; }
         return Num.String(value, decimals, true);
     }
 
@@ -272,8 +270,8 @@ public static class ConverterText
             var celsius = UnitConvert.Unit("celsius", kind)!;
             var fahrenheit = UnitConvert.Unit("fahrenheit", kind)!;
             foreach (var reading in new[] { -40, 0, 20, 37, 100 })
-                if (UnitConvert.Convert((Dec)reading, celsius, fahrenheit, kind) is { } converted)
-                    lines.Add($"{Num.String((Dec)reading, 6, true)} °C = {Figure(converted)} °F");
+                if (UnitConvert.Convert(reading, celsius, fahrenheit, kind) is { } converted)
+                    lines.Add($"{Num.String(reading, 6, true)} °C = {Figure(converted)} °F");
             return lines;
         }
         foreach (var (fromId, toId) in Pairs(kind))
